@@ -1,0 +1,16 @@
+/*
+ * Fills the attached Text at start with GlobalController's additional text for textKey.
+ */
+using UnityEngine;
+using UnityEngine.UI;
+
+public class PopulatedText : MonoBehaviour {
+
+    public string textKey;
+    
+    void Start() {
+        Text txt = GetComponent<Text>();
+        txt.text = GlobalController.GetAdditionalText(textKey);
+    }
+
+}
