@@ -149,7 +149,7 @@ public class CutsceneManager : MonoBehaviour
 
 	private void ResizeLight(GameObject obj, float val)
 	{
-		obj.GetComponent<ResizeLight>().ResizeRange(val);
+		obj.GetComponent<WssLight>().SetRange(val);
 	}
 
 	private void ChangeMaterial(GameObject obj, Material newMat)

@@ -57,7 +57,7 @@ public class Draggable : Shaker, Triggerable {
         // before any drag begins.
         myNode = Node.GetNodeAt(objectToMove.transform.position);
         if(myNode) {
-            myNode.RecalculateEdges();
+            myNode.RecalculateEdges(false);
             myNode.SetOccupiedBy(gameObject);
             ((Triggerable)myNode).Trigger(gameObject);
         }
@@ -182,7 +182,7 @@ public class Draggable : Shaker, Triggerable {
                     prevNode.RecalculateEdges(true);
                     prevNode.SetOccupiedBy(null);
                     ((Triggerable)prevNode).Untrigger(gameObject);
-                    myNode.RecalculateEdges();
+                    myNode.RecalculateEdges(false);
                     myNode.SetOccupiedBy(gameObject);
                     ((Triggerable)myNode).Trigger(gameObject);
                 }

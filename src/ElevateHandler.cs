@@ -13,6 +13,7 @@ public class ElevateHandler {
 		ElevateSDK.Instance.LoginSuccessCallback += LoginSuccessCallback;
 		ElevateSDK.Instance.PurchaseSuccessCallback += PurchaseSuccessCallback;
 		ElevateSDK.Instance.QueryByGoodsNoCallback += QueryByGoodsNoCallback;
+		ElevateSDK.Instance.PurchaseFailureCallback += PurchaseFailureCallback;
 	}
 	
 	public static int GetCurrentLevel(int defaultValue) {

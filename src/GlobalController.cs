@@ -360,7 +360,25 @@ public class GlobalController : MonoBehaviour
         language = StorageController.currentLanguage.ToString();
 
         // All level, tip and text lookups read this data, so they require Awake to have run first.
-        gameData = JsonUtility.FromJson<JsonLoader.GameData>(levelDataJson.text);
+        gameData = JsonLoader.LoadLevelData(levelDataJson.text);
+
+        // Saved progress and settings; the level select shows the unlocked point of maxLevel.
+        currentLevel = StorageController.GetCurrentLevel(DEFAULT_LEVEL);
+        maxLevel = StorageController.GetMaxLevel(DEFAULT_LEVEL);
+        paid = StorageController.GetPaid(DEFAULT_PAID);
+        exitedGracefully = StorageController.PlayerPrefsGetBool(EXITED_GRACEFULLY_KEY, DEFAULT_EXITED_GRACEFULLY);
+        musicEnabled = StorageController.PlayerPrefsGetBool(MUSIC_ENABLED_KEY, DEFAULT_MUSIC_ENABLED);
+        musicVolume = (byte)(musicEnabled ? 1 : 0);
+        sfxEnabled = StorageController.PlayerPrefsGetBool(SFX_ENABLED_KEY, DEFAULT_SFX_ENABLED);
+        sfxVolume = (byte)(sfxEnabled ? 1 : 0);
+        performanceMode = StorageController.PlayerPrefsGetBool(PERFORMANCE_MODE_KEY, DEFAULT_PERFORMANCE_MODE);
+        performanceModeManual = StorageController.PlayerPrefsGetBool(PERFORMANCE_MODE_MANUAL_KEY, DEFAULT_PERFORMANCE_MODE_MANUAL);
+        skipCutscenes = StorageController.PlayerPrefsGetBool(SKIP_CUTSCENES_KEY, DEFAULT_SKIP_CUTSCENES);
+        gotReview = StorageController.PlayerPrefsGetBool(GOT_REVIEW_KEY, DEFAULT_GOT_REVIEW);
+        reviewCounter = PlayerPrefs.GetInt(REVIEW_COUNTER_KEY, DEFAULT_REVIEW_COUNTER);
+        LevelInfo maxLevelInfo = GetLevelInfo(maxLevel);
+        unlockedWorld = maxLevelInfo.worldNumber;
+        unlockedLevelNumberWithinWorld = maxLevelInfo.levelNum;
     }
 
     public static bool IsInitialized()

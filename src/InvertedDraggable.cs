@@ -135,11 +135,11 @@ public class InvertedDraggable : MonoBehaviour, Triggerable {
 
         switch (axis) {
 
-            case AxisUtil.Axis.HORIZONTAL:
+            case AxisUtil.Axis.X:
             default:
                 floorPlane = new Plane(new Vector3(1f, 0f, 0f), transform.position);
                 break;
-            case AxisUtil.Axis.VERTICAL:
+            case AxisUtil.Axis.Y:
                 floorPlane = new Plane(new Vector3(0f, 1f, 0f), transform.position);
                 break;
         }

@@ -188,12 +188,12 @@ public class Walker : MonoBehaviour, NodeOccupier {
                     // do so only when IsInShadow holds for their position, and that result is
                     // reused for the trigger test below.
                     if (layer == 0) {
-                        currentNode.Untrigger(gameObject);
+                        ((Triggerable)currentNode).Untrigger(gameObject);
                     } else {
                         ghostTriggered = PortalMonolith.IsInShadow(gameObject.transform.position,
                             ghostWssLights, ghostBlockingRends, true, 0.5f, 0.5f);
                         if (ghostTriggered) {
-                            currentNode.Untrigger(gameObject);
+                            ((Triggerable)currentNode).Untrigger(gameObject);
                         }
                     }
                     currentNode = targetNode;
@@ -205,7 +205,7 @@ public class Walker : MonoBehaviour, NodeOccupier {
                     || PortalMonolith.IsInShadow(gameObject.transform.position,
                              ghostWssLights, ghostBlockingRends,
                               true, 0.5f, 0.5f))) {
-                    currentNode.Trigger(gameObject);
+                    ((Triggerable)currentNode).Trigger(gameObject);
                     currentNodeTriggered = true;
                 }
 
@@ -251,7 +251,7 @@ public class Walker : MonoBehaviour, NodeOccupier {
                         || PortalMonolith.IsInShadow(gameObject.transform.position,
                                  ghostWssLights, ghostBlockingRends,
                                   true, 0.5f, 0.5f)) {
-                        currentNode.Untrigger(gameObject);
+                        ((Triggerable)currentNode).Untrigger(gameObject);
                     }
 
                     relativePositionFromCurrentNode = currentNode.GetPosition() + relativePositionFromCurrentNode - targetNode.GetPosition();
@@ -397,7 +397,7 @@ public class Walker : MonoBehaviour, NodeOccupier {
             if (currentNode == previousNode) {
                 currentNode.SetOccupiedBy(null);
                 targetNode.SetOccupiedBy(gameObject);
-                currentNode.Untrigger(gameObject);
+                ((Triggerable)currentNode).Untrigger(gameObject);
 
                 relativePositionFromCurrentNode = currentNode.GetPosition() + relativePositionFromCurrentNode - targetNode.GetPosition();
                 currentNode = targetNode;
