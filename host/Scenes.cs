@@ -60,7 +60,7 @@ public static class Scenes
         return texts;
     }
 
-    static UI_RevealAfterSeconds Reveal(CanvasGroup group)
+    public static UI_RevealAfterSeconds Reveal(CanvasGroup group)
     {
         UI_RevealAfterSeconds reveal = group.gameObject.AddComponent<UI_RevealAfterSeconds>();
         reveal.appearingCanvasGroup = group;

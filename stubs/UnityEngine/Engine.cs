@@ -25,16 +25,23 @@ namespace UnityEngine
             return methods[(type, message)] = found;
         }
 
+        // As in Unity, an exception in a message is logged and the frame goes on.
+        static void Invoke(MethodInfo method, Component c, object[] args)
+        {
+            try { method?.Invoke(c, args); }
+            catch (TargetInvocationException e) { Debug.LogError(e.InnerException); }
+        }
+
         internal static void Send(Component c, string message)
         {
-            if (c is MonoBehaviour) Method(c.GetType(), message)?.Invoke(c, null);
+            if (c is MonoBehaviour) Invoke(Method(c.GetType(), message), c, null);
         }
 
         internal static void Send(Component c, string message, params object[] args)
         {
             if (!(c is MonoBehaviour)) return;
             const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
-            c.GetType().GetMethod(message, flags, null, args.Select(a => a?.GetType() ?? typeof(RenderTexture)).ToArray(), null)?.Invoke(c, args);
+            Invoke(c.GetType().GetMethod(message, flags, null, args.Select(a => a?.GetType() ?? typeof(RenderTexture)).ToArray(), null), c, args);
         }
 
         // Awake once, then OnEnable when enabled, as a component is added to or activated in the hierarchy.
