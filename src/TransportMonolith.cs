@@ -67,13 +67,10 @@ public class TransportMonolith : MonoBehaviour {
 								// is freed after that so its edges reflect the vacancy.
 								transformToTransport.parent = targets[j];
 
-								Node node = parentDraggable.GetNode();
-								
-								node.SetOccupiedBy(null);
-								
-								node.RecalculateEdges(true);
-
 								if (parentDraggable) {
+									Node node = parentDraggable.GetNode();
+									node.SetOccupiedBy(null);
+									node.RecalculateEdges(true);
 									parentDraggable.NodeRemoved();
 								}
 

@@ -129,7 +129,7 @@ public class LightTests : GameTest
     }
 
     [Fact]
-    public void E2_FlickerAndLightSlots()
+    public void E2_FlickerOptimizedLevelAndLightSlots()
     {
         Random.InitState(3);
         WssLight lamp = Lamp(Vector3.zero, 4);
@@ -274,5 +274,67 @@ public class LightTests : GameTest
         Assert.Equal("100", Shown(stones[0]));
         Assert.Equal("010", Shown(stones[1]));
         Assert.Equal("100", Shown(ghost));
+    }
+
+    [Fact]
+    public void E3_PortalMonolithSwitchesWhenPlayerPassesBehindBlocker()
+    {
+        BootToLevel();
+        Transform player = Player.GetPlayer().transform;
+        Renderer wall = Wall(4, 2, 1), shade = Wall(8, -1.5f, 2);
+        WssLight[] lamps = { Lamp(new Vector3(4, 0, -3), 10) };
+        PortalMonolith[] portals = new PortalMonolith[2];
+        for (int i = 0; i < 2; i++)
+        {
+            portals[i] = Variants(4, 0, 3).AddComponent<PortalMonolith>();
+            portals[i].blockingRends = i == 0 ? new[] { wall } : new[] { wall, shade };
+            portals[i].wssLights = lamps;
+            portals[i].useShadow = i == 1;
+            Scenes.Activate(portals[i]);
+        }
+        System.Action<float, float> walk = (x, z) => { player.position = new Vector3(x, 0, z); Frames(1); };
+        walk(3, 4);
+        walk(5, 4);
+        Assert.Equal("010100", Shown(portals[0]) + Shown(portals[1]));
+        shade.transform.position = new Vector3(4, 0, -1.5f);
+        walk(3, 4);
+        Assert.Equal("100001", Shown(portals[0]) + Shown(portals[1]));
+        walk(3, 1);
+        walk(5, 1);
+        Assert.Equal("100001", Shown(portals[0]) + Shown(portals[1]));
+    }
+
+    [Fact]
+    public void E3_TransportMonolithMovesIntoOpenNode()
+    {
+        BootToLevel();
+        WssLight[] lamps = { Lamp(Vector3.zero, 10) };
+        Renderer[] walls = { Wall(5, 2, 2) };
+        Node home = Scenes.Tile(0, 4), away = Scenes.Tile(1, 4);
+        Transform world = Scenes.Make("World B", null, false, true).transform;
+        away.transform.SetParent(world);
+        GameObject block = Variants(0, 4, 1);
+        RealNormalDraggable drag = block.AddComponent<RealNormalDraggable>();
+        drag.triggerOnDrag = drag.followingObjects = new GameObject[0];
+        drag.allowedNodes = new System.Collections.Generic.List<Node>();
+        drag.disappearOnNodeRemove = false;
+        TransportMonolith[] stones = { block.AddComponent<TransportMonolith>(), Variants(0, 4, 0).AddComponent<TransportMonolith>() };
+        foreach (TransportMonolith stone in stones)
+        {
+            stone.wssLights = lamps;
+            stone.blockingRends = walls;
+            stone.targets = new[] { world };
+            Scenes.Activate(stone);
+        }
+        Frames(2);
+        Assert.Same(block, home.GetOccupiedBy());
+        walls[0].transform.position = new Vector3(0, 0, 2);
+        Frames(1);
+        Assert.Null(block.transform.parent);
+        away.transform.position = new Vector3(0, 0, 4);
+        Frames(1);
+        Assert.Same(world, block.transform.parent);
+        Assert.Same(world, stones[1].transform.parent);
+        Assert.Null(home.GetOccupiedBy());
     }
 }
