@@ -264,6 +264,7 @@ public static class Scenes
             select.worldAmbiences[w] = Clip("WorldAmbience" + w);
             select.shadowSounds[w] = Clip("Shadow" + w);
             GameObject world = select.canvases[w] = Make("World" + w, select.canvas.transform, true, true);
+            world.AddComponent<alignQuadToCamera>().cam = select.mainCam;
             Texts(Group("Texts", world.transform), 2, "Title");
             CanvasGroup buttons = Group("Buttons", world.transform);
             // Level bubbles (locked, open, done), then the world's other buttons.

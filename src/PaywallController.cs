@@ -38,7 +38,7 @@ public class PaywallController : MonoBehaviour {
     }
 
     public void DontPay() {
-        GlobalController.LoadLevel(uiController.LEVEL_SELECT_IDX);
+        GlobalController.LoadSceneManual(uiController.LEVEL_SELECT_IDX);
     }
 	
 }

@@ -358,12 +358,12 @@ public class uiController : MonoBehaviour
         // and that picks the manager that ends it.
         if (GameController.GetInstance() != null)
         {
-            GameController.EndLevel(LEVEL_SELECT_IDX);
+            GameController.EndLevel(LEVEL_SELECT_IDX, true);
 
         }
         else
         {
-            CutsceneManager.EndLevel(LEVEL_SELECT_IDX);
+            CutsceneManager.EndLevel(LEVEL_SELECT_IDX, true);
         }
     }
 
