@@ -1,5 +1,6 @@
 // Stands in for the Unity engine: the player loop (messages by name, Start before the first Update,
-// mouse messages from a camera raycast, Destroy and scene loads at the end of the frame), Time,
+// physics turning rigidbodies, mouse messages from a camera raycast (to the collider's Rigidbody's
+// object when it has one), Destroy and scene loads at the end of the frame), Time,
 // Input and Screen.
 using System;
 using System.Collections.Generic;
@@ -89,6 +90,8 @@ namespace UnityEngine
             List<MonoBehaviour> live = Live().ToList();
             foreach (MonoBehaviour m in live)
                 if (!m.started && m.isActiveAndEnabled) { m.started = true; Send(m, "Start"); }
+            foreach (GameObject go in objects.ToArray())
+                if (go.activeInHierarchy) go.GetComponent<Rigidbody>()?.Step(Time.deltaTime);
             Mouse();
             foreach (MonoBehaviour m in live)
                 if (m.started && m.isActiveAndEnabled) Send(m, "Update");
@@ -108,7 +111,7 @@ namespace UnityEngine
         static void Mouse()
         {
             GameObject over = null;
-            if (Camera.main && Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out RaycastHit hit)) over = hit.collider.gameObject;
+            if (Camera.main && Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out RaycastHit hit)) over = (hit.collider.GetComponentInParent<Rigidbody>() ?? (Component)hit.collider).gameObject;
             if (over != hovered) { ToObject(hovered, "OnMouseExit"); ToObject(over, "OnMouseEnter"); hovered = over; }
             ToObject(over, "OnMouseOver");
             if (Input.GetMouseButton(0) && !Input.wasHeld) { pressed = over; ToObject(over, "OnMouseDown"); }

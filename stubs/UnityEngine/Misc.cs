@@ -34,7 +34,16 @@ namespace UnityEngine {
 	public class Rigidbody : Component {
 		public Vector3 angularVelocity { get; set; }
 		public float maxAngularVelocity { get; set; } = 7;
-		public void AddRelativeTorque(Vector3 torque, ForceMode mode) { }
+		// Acceleration: the torque, turned to world space, adds to the angular velocity over the frame.
+		public void AddRelativeTorque(Vector3 torque, ForceMode mode) {
+			Vector3 w = angularVelocity + transform.rotation * torque * Time.deltaTime;
+			angularVelocity = w.magnitude > maxAngularVelocity ? w / w.magnitude * maxAngularVelocity : w;
+		}
+		// The physics step turns the body by its angular velocity (radians per second).
+		internal void Step(float dt) {
+			float angle = angularVelocity.magnitude * dt * Mathf.Rad2Deg;
+			if (angle > 0) transform.rotation = Quaternion.AngleAxis(angle, angularVelocity) * transform.rotation;
+		}
 	}
 
 	public enum KeyCode { Escape = 27, UpArrow = 273, DownArrow = 274, RightArrow = 275, LeftArrow = 276 }
