@@ -341,7 +341,7 @@ public class RealDraggable : Shaker, Triggerable {
 		}
 	}
 
-	protected void EndDrag() {
+	protected virtual void EndDrag() {
 		clickHolding = false;
 		dragging = false;
 		colorChangeTimer = COLOR_CHANGE_TIME;

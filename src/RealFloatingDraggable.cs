@@ -341,7 +341,7 @@ public class RealFloatingDraggable : RealDraggable {
         }
     }
 
-    private void EndDrag() {
+    protected override void EndDrag() {
         base.EndDrag();
         snapBackTimer = snapBackTime;
         if(snapBackOnRelease) {

@@ -244,7 +244,7 @@ public class RealInvertedDraggable : RealDraggable {
         }
     }
 
-    void EndDrag() {
+    protected override void EndDrag() {
         base.EndDrag();
 
         for (byte i = 0; i < relations.Length; i++) {

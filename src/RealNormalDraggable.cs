@@ -432,7 +432,7 @@ public class RealNormalDraggable : RealDraggable, NodeOccupier {
         settling = true;
     }
     
-    void EndDrag() {
+    protected override void EndDrag() {
         base.EndDrag();
         relativeTargetPosition = transform.position + myPos - myNode.GetPosition();
 

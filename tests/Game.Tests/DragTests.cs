@@ -151,8 +151,9 @@ public class DragTests : GameTest
         Assert.Equal(1, oldScaled.total, 3);
     }
 
-    [Fact]
-    public void C3_LinkedParts()
+    // Three parts along x that slide along z: the first one to one, the second the other way, the
+    // third kept in place by the shadow (no lights reach it).
+    static RealInvertedDraggable Group()
     {
         Level(0);
         RealInvertedDraggable group = Draggable<RealInvertedDraggable>(new Vector3(-2, 0, -3), Vector3.zero, new Vector3(1.5f, 0, 0), new Vector3(3, 0, 0));
@@ -163,12 +164,54 @@ public class DragTests : GameTest
         group.relations = new[] { Relation(1, -2, 2, false), Relation(-1, -2, 2, false), Relation(1, -2, 2, true) };
         Setup(group);
         Frames(1);
+        return group;
+    }
 
+    static RealInvertedDraggable.Relation Relation(float scale, float min, float max, bool lockWithShadow)
+    {
+        return new RealInvertedDraggable.Relation { scale = scale, minRelPos = min, maxRelPos = max, lockWithShadow = lockWithShadow, triggerOnDrag = new GameObject[0] };
+    }
+
+    [Fact]
+    public void C3_LinkedParts()
+    {
+        RealInvertedDraggable group = Group();
         Drag(new Vector3(-2, 0, -3), new Vector3(-2, 0, -1.6f));
         Frames(20);
         Assert.Equal(1, group.transform.GetChild(0).localPosition.z, 3);
         Assert.Equal(-1, group.transform.GetChild(1).localPosition.z, 3);
         Assert.Equal(0, group.transform.GetChild(2).localPosition.z, 3);
+
+        // The older InvertedDraggable needs a camera that does not look along its vertical plane.
+        Camera.main.transform.rotation = Quaternion.Euler(30, 45, 0);
+        Camera.main.transform.position = Camera.main.transform.rotation * new Vector3(0, 0, -20);
+        InvertedDraggable old = Draggable<InvertedDraggable>(new Vector3(-2, 0, 2), Vector3.zero, new Vector3(1.5f, 0, 0));
+        old.axis = AxisUtil.Axis.Z;
+        old.roundTo = 1;
+        old.triggerOnDrag = new GameObject[0];
+        old.relations = new[] { new InvertedDraggable.Relation { minRelPos = -2, maxRelPos = 2, triggerOnDrag = new GameObject[0] },
+            new InvertedDraggable.Relation { scale = 0.5f, minRelPos = -2, maxRelPos = 2, triggerOnDrag = new GameObject[0] } };
+        Scenes.Activate(old);
+        Frames(1);
+        Drag(new Vector3(-2, 0, 2), new Vector3(-2, 0, 3.7f));
+        Assert.Equal(2, old.transform.GetChild(0).localPosition.z, 3);
+        Assert.Equal(1, old.transform.GetChild(1).localPosition.z, 3);
+    }
+
+    [Fact]
+    public void C3_TriggeredMidDragStillSnaps()
+    {
+        RealInvertedDraggable group = Group();
+        for (int i = 0; i <= 5; i++)
+        {
+            EngineDriver.SetMouse(Pixel(new Vector3(-2, 0, -3 + i * 0.28f)), true);
+            Frames(1);
+        }
+        ((Triggerable)group).Trigger(Scenes.player.gameObject);
+        EngineDriver.SetMouse(Pixel(new Vector3(-2, 0, -1.6f)), false);
+        Frames(20);
+        Assert.Equal(1, group.transform.GetChild(0).localPosition.z, 3);
+        Assert.Equal(-1, group.transform.GetChild(1).localPosition.z, 3);
     }
 
     [Fact]
@@ -224,10 +267,5 @@ public class DragTests : GameTest
         EngineDriver.SetMouse(Pixel(new Vector3(2, 0, -2)), false);
         Frames(10);
         Assert.True(material.GetColor("_Color") == new Color(1, 0, 0));
-    }
-
-    static RealInvertedDraggable.Relation Relation(float scale, float min, float max, bool lockWithShadow)
-    {
-        return new RealInvertedDraggable.Relation { scale = scale, minRelPos = min, maxRelPos = max, lockWithShadow = lockWithShadow, triggerOnDrag = new GameObject[0] };
     }
 }
