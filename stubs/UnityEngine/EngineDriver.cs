@@ -41,6 +41,7 @@ namespace UnityEngine
         {
             foreach (GameObject go in Engine.objects.Where(o => !o.transform.parent).ToArray()) Engine.DestroyNow(go);
             Engine.destroyQueue.Clear();
+            Shader.loaded.Clear();
             Engine.hovered = Engine.pressed = null;
             Engine.activeScene = scene;
             Engine.sceneToLoad = -1;

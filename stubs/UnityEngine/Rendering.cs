@@ -22,7 +22,10 @@ namespace UnityEngine {
 
 	public sealed class Shader : Object {
 		internal static readonly List<string> ids = new List<string>();
-		public static Shader Find(string name) => string.IsNullOrEmpty(name) ? null : new Shader { name = name };
+		// The shaders the host or a test made; Find knows only these, as Unity knows only the shaders in the build.
+		internal static readonly List<Shader> loaded = new List<Shader>();
+		public Shader() { loaded.Add(this); }
+		public static Shader Find(string name) => loaded.Find(s => s.name == name);
 		public static int PropertyToID(string name) { if (!ids.Contains(name)) ids.Add(name); return ids.IndexOf(name); }
 	}
 
