@@ -377,7 +377,7 @@ public class Player : MonoBehaviour, NodeOccupier
     /// </summary>
     public NodeOccupier NodeRemoved()
     {
-        if(currentNode == previousNode)
+        if(currentNode == previousNode && targetNode)
         {
             animationController.SetTrigger(STUMBLE_FORWARD_ANIM_NAME);
             stumbling = true;

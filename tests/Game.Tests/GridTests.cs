@@ -1,0 +1,223 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+// Records what a trigger hands on.
+public class Probe : MonoBehaviour, Triggerable
+{
+    public int on, off;
+    void Triggerable.Trigger(GameObject by) { on++; }
+    void Triggerable.Untrigger(GameObject by) { off++; }
+}
+
+[Collection("Game")]
+public class GridTests : GameTest
+{
+    // The host level (player on (0,-1), a tile at (0,0), the exit on (0,1)) plus what extra adds
+    // as the scene loads, started by the title card's button.
+    static void Level(System.Action extra = null)
+    {
+        EngineDriver.sceneBuilder = i => { Scenes.Build(i); if (i == 2) extra?.Invoke(); };
+        BootToLevel();
+        Scenes.ui.HideTitleCard();
+    }
+
+    static Node[] Column(int x) { return new[] { Scenes.Tile(x, -1), Scenes.Tile(x, 0), Scenes.Tile(x, 1) }; }
+
+    // A trigger on the node whose triggered object records the calls.
+    static Probe Button(Node node)
+    {
+        Probe probe = Scenes.Make("Probe", null, false, true).AddComponent<Probe>();
+        node.trigger = Scenes.Make("Button", null, false, true).AddComponent<Trigger>();
+        node.trigger.triggeredObjects = new List<GameObject> { probe.gameObject };
+        node.trigger.untrigger = node.trigger.triggersMultiple = true;
+        return probe;
+    }
+
+    static GameObject Pooled(byte pool) { return EngineDriver.FindAll<PoolManager>()[0].pools[pool].transform.GetChild(0).gameObject; }
+
+    static Walker MakeWalker(Node on, Vector2 direction)
+    {
+        GameObject go = Scenes.Make("Walker");
+        go.transform.position = on.GetPosition();
+        Walker walker = go.AddComponent<Walker>();
+        Scenes.Make("Model", go.transform, false, true).AddComponent<Animator>();
+        walker.allowedNodes = new List<Node>();
+        walker.disallowedNodes = new List<Node>();
+        walker.direction = direction;
+        return Scenes.Activate(walker);
+    }
+
+    [Fact]
+    public void B1_NodeGraph()
+    {
+        Node a = Scenes.Tile(0, 0), b = Scenes.Tile(1, 0), c = Scenes.Tile(2, 0);
+        Frames(1);
+        Assert.True(a.IsConnectedTo(b) && b.IsConnectedTo(c) && c.IsConnectedTo(b));
+        Assert.False(a.IsConnectedTo(c));
+
+        b.gameObject.SetActive(false);
+        Assert.False(a.IsConnectedTo(b) || c.IsConnectedTo(b));
+        Assert.Null(Node.GetNodeAt(new Vector3(1, 0, 0)));
+        b.gameObject.SetActive(true);
+        Frames(1);
+        Assert.True(a.IsConnectedTo(b) && b.IsConnectedTo(c));
+        Assert.Equal(b, Node.GetNodeAt(new Vector3(1, 0, 0)));
+
+        c.transform.position = new Vector3(5, 0, 0);
+        c.RecalculateEdges(true);
+        Assert.False(b.IsConnectedTo(c));
+
+        GameObject block = Scenes.Make("Block", null, false, true);
+        block.AddComponent<Block>();
+        Frames(1);
+        Assert.Equal(block, a.GetOccupiedBy());
+        block.transform.position = new Vector3(1, 0, 0);
+        Frames(1);
+        Assert.Null(a.GetOccupiedBy());
+        Assert.Equal(block, b.GetOccupiedBy());
+
+        GameObject hider = Scenes.Make("Hider", null, false, true);
+        hider.transform.position = new Vector3(0.4f, 0, 0.2f);
+        hider.AddComponent<DisableMyNode>();
+        Frames(2);
+        Assert.False(a.gameObject.activeSelf);
+        Assert.False(b.IsConnectedTo(a));
+        hider.transform.position = new Vector3(1.2f, 0, -0.3f);
+        c.transform.position = new Vector3(-1, 0, 0);
+        c.RecalculateEdges(true);
+        Frames(2);
+        Assert.True(a.gameObject.activeSelf && a.IsConnectedTo(c));
+        Assert.False(b.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void B2_ClickToWalk()
+    {
+        Node[] right = null;
+        Level(() => right = Column(1));
+        Click(TilePixel(1, 0));
+        Frames(3);
+        // The corner tile is cut: the player walks the diagonal from (0,-1) to (1,0).
+        Vector3 pos = Player.GetPlayerPosition();
+        Assert.True(pos.x > 0.2f && Mathf.Abs(pos.x - pos.z - 1) < 1e-3f);
+        Frames(20);
+        Assert.Equal(right[1], Player.GetCurrentNode());
+        Assert.Equal(Player.GetPlayer().gameObject, right[1].GetOccupiedBy());
+        Assert.Null(Scenes.nodes[0].GetOccupiedBy());
+        Assert.Equal(new Vector3(1, 0, 0), Player.GetPlayerPosition());
+        Assert.True(Pooled(1).activeSelf);
+        Assert.Equal(right[1].GetClickPosition(), Pooled(1).transform.position);
+    }
+
+    [Fact]
+    public void B2_PathCostsAndTerrainSpeed()
+    {
+        Node[] right = null;
+        Level(() =>
+        {
+            right = Column(1);
+            TerrainManager terrain = Scenes.Make("Terrain").AddComponent<TerrainManager>();
+            terrain.terrains = new[] { new TerrainManager.TerrainType { name = "Mud", cost = 3 } };
+            Scenes.Activate(terrain);
+            Scenes.nodes[0].terrain = Scenes.nodes[1].terrain = "Mud";
+            right[0].terrain = "Unknown";
+        });
+        Assert.Equal(1, right[0].GetPathfindingCost());
+        Assert.Equal(13, Scenes.nodes[0].GetPathfindingCost());
+        EngineDriver.SetMouse(TilePixel(1, 1), false);
+        Frames(1);
+        Click(TilePixel(1, 1));
+        // The mud tile (0,0) is passed by for the way round through (1,-1).
+        Assert.Equal(right[1], right[0].GetNextNode());
+        Assert.Null(Scenes.nodes[1].GetNextNode());
+        // Speed 4 on mud of cost 3 gives 4/3 units a second.
+        Vector3 before = Player.GetPlayerPosition();
+        Frames(3);
+        Assert.Equal(0.1333f, Vector3.Distance(before, Player.GetPlayerPosition()), 3);
+    }
+
+    [Fact]
+    public void B2_RepeatFailAndWaitFeedback()
+    {
+        Node far = null;
+        Level(() => far = Scenes.Tile(-2, 2));
+        EngineDriver.SetMouse(TilePixel(0, 0), false);
+        Frames(1);
+        Click(TilePixel(0, 0));
+        Assert.Equal(4, Player.GetSpeed());
+        Click(TilePixel(0, 0));
+        Assert.Equal(5, Player.GetSpeed());
+        Frames(20);
+        Click(TilePixel(-2, 2));
+        Assert.True(Pooled(2).activeSelf);
+        Assert.Equal(far.GetClickPosition(), Pooled(2).transform.position);
+        Frames(20);
+        Vector3 facing = Player.GetPlayer().transform.rotation * Vector3.right;
+        Assert.True(Vector3.Distance(facing, Vector3.Normalize(far.GetPosition() - Player.GetPlayerPosition())) < 0.01f);
+
+        GameController.SetPlayerDisabled(true);
+        Click(TilePixel(0, -1));
+        Assert.True(Pooled(3).activeSelf);
+        Assert.Equal(Scenes.nodes[0].GetClickPosition(), Pooled(3).transform.position);
+        Frames(20);
+        Assert.Equal(Scenes.nodes[1], Player.GetCurrentNode());
+    }
+
+    [Fact]
+    public void B2_DragInAndStopOnOwnTile()
+    {
+        Node[] right = null;
+        Level(() => right = Column(1));
+        EngineDriver.SetMouse(TilePixel(0, -1), true);
+        Frames(1);
+        EngineDriver.SetMouse(TilePixel(1, -1), true);
+        Frames(3);
+        Assert.Equal(right[0], Player.GetTargetNode());
+        EngineDriver.SetMouse(TilePixel(0, -1), true);
+        Frames(20);
+        EngineDriver.SetMouse(TilePixel(0, -1), false);
+        Frames(1);
+        Assert.Equal(Scenes.nodes[0], Player.GetCurrentNode());
+        Assert.Equal(new Vector3(0, 0, -1), Player.GetPlayerPosition());
+        Assert.Null(right[0].GetOccupiedBy());
+    }
+
+    [Fact]
+    public void B2_FootstepByTerrain()
+    {
+        Level();
+        Footstepper feet = Scenes.player.transform.GetChild(0).gameObject.AddComponent<Footstepper>();
+        Frames(1);
+        feet.DoFootstep(1);
+        AudioSource step = System.Array.Find(EngineDriver.FindAll<AudioSource>(), s => s.isPlaying && s.clip && s.clip.name == "Step");
+        Assert.Equal(feet.transform.position + feet.transform.rotation * new Vector3(0.1f, 0, 0.11f), step.transform.position);
+        step.Stop();
+        Scenes.nodes[0].terrain = "Unknown";
+        feet.DoFootstep(0);
+        Assert.DoesNotContain(EngineDriver.FindAll<AudioSource>(), s => s.isPlaying && s.clip && s.clip.name == "Step");
+    }
+
+    [Fact]
+    public void B2_MousePositionOnScaledCamera()
+    {
+        Level();
+        GameController game = GameController.GetInstance();
+        game.hasCameraScalingIssue = true;
+        game.mainCam.rect = new Rect(0.1f, 0.05f, 0.8f, 0.9f);
+        EngineDriver.SetMouse(new Vector3(300, 400, 0), false);
+        Assert.Equal(new Vector3(192, 304, 0), Util.GetMousePosition());
+        game.mainCam = null;
+        Assert.Equal(new Vector3(192, 304, 0), Util.GetMousePosition());
+    }
+
+    [Fact]
+    public void B2_TileRemovedUnderStandingPlayer()
+    {
+        Level();
+        Frames(1);
+        Scenes.nodes[0].gameObject.SetActive(false);
+        Assert.False(Scenes.nodes[1].IsConnectedTo(Scenes.nodes[0]));
+        Assert.Null(Player.GetCurrentNode());
+    }
+}
