@@ -404,7 +404,7 @@ public class Walker : MonoBehaviour, NodeOccupier {
                 currentNodeTriggered = false;
                 currentNodePreviousYRot = currentNode.transform.rotation.eulerAngles.y;
             } else if (currentNode == targetNode) {
-                targetNode.SetOccupiedBy(gameObject);
+                previousNode.SetOccupiedBy(gameObject);
                 targetNode = previousNode;
 
                 relativePositionFromCurrentNode = currentNode.GetPosition() + relativePositionFromCurrentNode - targetNode.GetPosition();

@@ -220,4 +220,47 @@ public class GridTests : GameTest
         Assert.False(Scenes.nodes[1].IsConnectedTo(Scenes.nodes[0]));
         Assert.Null(Player.GetCurrentNode());
     }
+
+    [Fact]
+    public void B3_Walker()
+    {
+        Node[] right = null;
+        Level(() => right = Column(1));
+        Probe button = Button(right[1]);
+        Walker walker = MakeWalker(right[2], new Vector2(0, -1));
+        Frames(8);
+        Assert.Equal(walker.gameObject, right[1].GetOccupiedBy());
+        Assert.Null(right[2].GetOccupiedBy());
+        Frames(10);
+        Assert.Equal(1, button.on);
+        Assert.Equal(right[1].GetPosition(), walker.transform.position);
+        Frames(30);
+        Assert.Equal(1, button.off);
+        Assert.Equal(right[0], walker.GetNode());
+        // Right of (1,-1) is the player's tile and ahead is nothing, so it turns back.
+        Frames(10);
+        Assert.Equal(right[1], walker.GetNode());
+        Assert.Equal(1, walker.transform.position.x, 4);
+    }
+
+    [Fact]
+    public void B3_WalkerLosesItsTile()
+    {
+        Node[] right = null;
+        Level(() => right = Column(1));
+        Walker walker = MakeWalker(right[2], new Vector2(0, -1));
+        Node lone = Scenes.Tile(-2, 2);
+        Walker ghost = MakeWalker(lone, new Vector2(1, 0));
+        ghost.disappearWithNode = true;
+        Frames(10);
+        // Past the midpoint its tile goes: it falls back to the tile it came from and holds it.
+        right[1].gameObject.SetActive(false);
+        Assert.Equal(right[2], walker.GetNode());
+        Assert.Equal(walker.gameObject, right[2].GetOccupiedBy());
+
+        lone.gameObject.SetActive(false);
+        Assert.False(ghost.gameObject.activeSelf);
+        lone.gameObject.SetActive(true);
+        Assert.True(ghost.gameObject.activeSelf);
+    }
 }
