@@ -25,9 +25,11 @@ public class GridTests : GameTest
     static Node[] Column(int x) { return new[] { Scenes.Tile(x, -1), Scenes.Tile(x, 0), Scenes.Tile(x, 1) }; }
 
     // A trigger on the node whose triggered object records the calls.
+    static Probe NewProbe() { return Scenes.Make("Probe", null, false, true).AddComponent<Probe>(); }
+
     static Probe Button(Node node)
     {
-        Probe probe = Scenes.Make("Probe", null, false, true).AddComponent<Probe>();
+        Probe probe = NewProbe();
         node.trigger = Scenes.Make("Button", null, false, true).AddComponent<Trigger>();
         node.trigger.triggeredObjects = new List<GameObject> { probe.gameObject };
         node.trigger.untrigger = node.trigger.triggersMultiple = true;
@@ -262,5 +264,91 @@ public class GridTests : GameTest
         Assert.False(ghost.gameObject.activeSelf);
         lone.gameObject.SetActive(true);
         Assert.True(ghost.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void B4_Phantom()
+    {
+        Node[] right = null;
+        Level(() => right = Column(1));
+        Probe button = Button(right[1]);
+        WssLight light = Scenes.Make("Light").AddComponent<WssLight>();
+        light.levelIsOptimized = true;
+        light.range = 0.3f;
+        light.transform.position = right[0].GetPosition();
+        Scenes.Activate(light);
+        GameObject go = Scenes.Make("Phantom");
+        go.transform.position = right[2].GetPosition();
+        GameObject ghost = Scenes.Make("Ghost", go.transform, false, true);
+        Scenes.Make("Inner", ghost.transform, false, true);
+        ghost.AddComponent<Animator>();
+        Scenes.Make("Tombstone", go.transform, false, true);
+        Phantom phantom = go.AddComponent<Phantom>();
+        phantom.wssLights = new[] { light };
+        phantom.blockingRends = new Renderer[0];
+        phantom.allowedNodes = new Node[0];
+        phantom.disallowedNodes = new Node[] { Scenes.nodes[1] };
+        phantom.direction = new Vector2(0, -1);
+        Scenes.Activate(phantom);
+        Frames(20);
+        Assert.Equal(go, right[1].GetOccupiedBy());
+        Assert.Null(right[2].GetOccupiedBy());
+
+        light.transform.position = right[1].GetPosition();
+        Frames(1);
+        Assert.False(ghost.activeSelf);
+        Assert.Equal(1, button.on);
+        light.transform.position = right[0].GetPosition();
+        Frames(1);
+        Assert.True(ghost.activeSelf);
+        Assert.Equal(1, button.off);
+        Assert.Equal(right[1].GetPosition(), ghost.transform.position);
+        // (1,-1) is lit, so the ghost walks only (1,0) and (1,1).
+        Frames(60);
+        Assert.Null(right[0].GetOccupiedBy());
+    }
+
+    [Fact]
+    public void B5_Doorway()
+    {
+        Doorway door = null, other = null;
+        Node back = null;
+        WssLight lantern = null;
+        Probe start = null, enter = null, moved = null, exit = null;
+        Level(() =>
+        {
+            // A player that carries a lantern, in place of the host's.
+            Scenes.player.gameObject.SetActive(false);
+            GameObject body = Scenes.Make("Player");
+            body.transform.position = Scenes.nodes[0].GetPosition();
+            Player player = body.AddComponent<Player>();
+            Scenes.Make("Model", body.transform, false, true).AddComponent<Animator>();
+            lantern = Scenes.Make("Lantern", body.transform, false, true).AddComponent<WssLight>();
+            lantern.levelIsOptimized = true;
+            lantern.range = 2;
+            Scenes.Activate(player);
+            back = Scenes.Tile(-2, 1);
+            door = Scenes.nodes[1].gameObject.AddComponent<Doorway>();
+            other = Scenes.Tile(-2, 2).gameObject.AddComponent<Doorway>();
+            door.connectedDoorways[0] = other;
+            door.delay = 1;
+            door.triggerOnTransitionStart = new[] { (start = NewProbe()).gameObject };
+            door.triggerOnEnter = new[] { (enter = NewProbe()).gameObject };
+            door.triggeredObjects = new[] { (moved = NewProbe()).gameObject };
+            other.triggerOnExit = new[] { (exit = NewProbe()).gameObject };
+        });
+        Click(TilePixel(0, 0));
+        Frames(15);
+        Assert.True(GameController.GetPlayerDisabled());
+        Assert.Equal(1, start.on);
+        Assert.True(lantern.range < 2);
+        Frames(15);
+        Assert.Equal(other.GetComponent<Node>(), Player.GetCurrentNode());
+        Assert.Equal(new Vector3(-2, 0, 2), Player.GetPlayerPosition());
+        Assert.Equal(new[] { 1, 1, 1 }, new[] { enter.on, moved.on, exit.on });
+        Frames(40);
+        Assert.False(GameController.GetPlayerDisabled());
+        Assert.Equal(back, Player.GetCurrentNode());
+        Assert.Equal(2, lantern.range, 3);
     }
 }
