@@ -24,9 +24,9 @@ public class GridTests : GameTest
 
     static Node[] Column(int x) { return new[] { Scenes.Tile(x, -1), Scenes.Tile(x, 0), Scenes.Tile(x, 1) }; }
 
-    // A trigger on the node whose triggered object records the calls.
     static Probe NewProbe() { return Scenes.Make("Probe", null, false, true).AddComponent<Probe>(); }
 
+    // A trigger on the node whose triggered object records the calls.
     static Probe Button(Node node)
     {
         Probe probe = NewProbe();
@@ -98,6 +98,7 @@ public class GridTests : GameTest
     {
         Node[] right = null;
         Level(() => right = Column(1));
+        Probe button = Button(right[1]);
         Click(TilePixel(1, 0));
         Frames(3);
         // The corner tile is cut: the player walks the diagonal from (0,-1) to (1,0).
@@ -110,6 +111,10 @@ public class GridTests : GameTest
         Assert.Equal(new Vector3(1, 0, 0), Player.GetPlayerPosition());
         Assert.True(Pooled(1).activeSelf);
         Assert.Equal(right[1].GetClickPosition(), Pooled(1).transform.position);
+        Assert.Equal(1, button.on);
+        Click(TilePixel(1, 1));
+        Frames(10);
+        Assert.Equal(1, button.off);
     }
 
     [Fact]
@@ -350,5 +355,21 @@ public class GridTests : GameTest
         Assert.False(GameController.GetPlayerDisabled());
         Assert.Equal(back, Player.GetCurrentNode());
         Assert.Equal(2, lantern.range, 3);
+    }
+
+    [Fact]
+    public void B2_MissingFeedbackPool()
+    {
+        Level();
+        GameObject wait = Pooled(3);
+        wait.transform.SetParent(null);
+        GameController.GetInstance().clickWalkIdx = 9;
+        GameController.SetPlayerDisabled(true);
+        Click(TilePixel(0, 0));
+        Assert.False(wait.activeSelf);
+        GameController.SetPlayerDisabled(false);
+        Click(TilePixel(0, 0));
+        Frames(10);
+        Assert.Equal(Scenes.nodes[1], Player.GetCurrentNode());
     }
 }
