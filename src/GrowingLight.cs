@@ -23,9 +23,9 @@ public class GrowingLight : MonoBehaviour, Triggerable {
 	
 	void Update () {
 		if (timer > 0) {
-            light.SetRange(Mathf.Lerp(targetRadius, previousRadius, timer / growTime));
-            
             timer -= Time.deltaTime;
+            
+            light.SetRange(Mathf.Lerp(targetRadius, previousRadius, timer / growTime));
         }
 	}
 

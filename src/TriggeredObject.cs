@@ -270,8 +270,8 @@ public class TriggeredObject : MonoBehaviour, Triggerable {
 		if(count == 0) {
 			triggeredOnce = true;
 			
+			isUntriggering = false;
 			if(delay == 0) {
-				isUntriggering = false;
 				Activate();
 			} else {
 				delayTimer = delay;
@@ -295,8 +295,8 @@ public class TriggeredObject : MonoBehaviour, Triggerable {
 			if(count == modularity - 1) {
 				
 				// Untriggering may skip the delay when delayOnUntrigger is off.
+				isUntriggering = true;
 				if(delay == 0 || !delayOnUntrigger) {
-					isUntriggering = true;
 					Activate();
 				} else {
 					delayTimer = delay;

@@ -23,7 +23,20 @@ public class TriggerTests : GameTest
 
     static int Playing(string clip) { return EngineDriver.FindAll<AudioSource>().Count(s => s.isPlaying && s.clip && s.clip.name == clip); }
 
-    static void WalkTo(float x, float z) { Click(TilePixel(x, z)); Frames(20); }
+    static void WalkTo(float x, float z) { Click(TilePixel(x, z)); Frames(30); }
+
+    // A platform whose first child carries a tile at (x, z) and moves to the targets; not yet active.
+    static MovingObject Platform(float x, float z, params Vector3[] targets)
+    {
+        MovingObject m = Make<MovingObject>("Platform");
+        Transform mover = Scenes.Make("Mover", m.transform, false, true).transform;
+        mover.localPosition = new Vector3(x, 0, z);
+        Scenes.Tile(x, z).transform.SetParent(mover);
+        m.targetPositions = targets.ToList();
+        m.sounds = new string[0];
+        m.triggers = m.scaleOnMove = new GameObject[0];
+        return m;
+    }
 
     [Fact]
     public void D1_Triggers()
@@ -231,5 +244,261 @@ public class TriggerTests : GameTest
         Assert.Null(Scenes.player.transform.parent);
         t.Trigger(box.gameObject);
         Assert.Equal(platform, box.parent);
+    }
+
+    [Fact]
+    public void D2_TriggeredObjects()
+    {
+        StartLevel();
+        MovingObject platform = Scenes.Activate(Platform(2, 0, new Vector3(1, 0, 0)));
+        Node carried = platform.GetComponentInChildren<Node>();
+        Scenes.Tile(-1, -1, Scenes.Activate(NewTrigger(platform.gameObject)));
+        Frames(1);
+        Assert.False(carried.IsConnectedTo(Scenes.nodes[1]));
+        WalkTo(-1, -1);
+        Frames(30);
+        Assert.Equal(new Vector3(1, 0, 0), carried.GetPosition());
+        Assert.True(carried.IsConnectedTo(Scenes.nodes[1]));
+        WalkTo(1, 0);
+        Assert.Equal(carried, Player.GetCurrentNode());
+    }
+
+    [Fact]
+    public void MovingObject_BackOnceAndScale()
+    {
+        Node start = Scenes.Tile(3, 0), end = Scenes.Tile(0, 0);
+        MovingObject platform = Platform(2, 0, new Vector3(1, 0, 0)), once = Platform(5, 5, new Vector3(6, 0, 5));
+        ScalingLight scaling = Make<ScalingLight>("Light");
+        scaling.gameObject.AddComponent<Light>().range = 10;
+        scaling.gameObject.AddComponent<WssLight>();
+        scaling.ratio = 2;
+        platform.scaleOnMove = new[] { Scenes.Activate(scaling).gameObject };
+        once.triggersOnce = true;
+        Triggerable p = Scenes.Activate(platform), o = Scenes.Activate(once);
+        Node carried = platform.GetComponentInChildren<Node>();
+        Frames(1);
+        p.Trigger(null);
+        Frames(3);
+        Assert.Empty(carried.GetNeighbors());   // unlinked while it moves
+        Frames(30);
+        Assert.Equal(new[] { end }, carried.GetNeighbors());
+        Assert.Equal(8, scaling.GetComponent<WssLight>().range, 4);
+        p.Untrigger(null);
+        Frames(30);
+        Assert.Equal(new[] { start }, carried.GetNeighbors());
+        Assert.Equal(10, scaling.GetComponent<WssLight>().range, 4);
+        o.Trigger(null);
+        o.Untrigger(null);
+        Frames(30);
+        Assert.Equal(new Vector3(6, 0, 5), once.GetComponentInChildren<Node>().GetPosition());
+    }
+
+    [Fact]
+    public void RotatingObject_TurnBackAndRelink()
+    {
+        Node east = Scenes.Tile(2, 0), north = Scenes.Tile(0, 2);
+        RotatingObject rotator = Make<RotatingObject>("Rotator");
+        Scenes.Tile(1, 0).transform.SetParent(Scenes.Make("Arm", rotator.transform, false, true).transform);
+        rotator.speed = 90;
+        rotator.pingPong = true;
+        Triggerable r = Scenes.Activate(rotator);
+        Node arm = rotator.GetComponentInChildren<Node>();
+        Frames(1);
+        r.Trigger(null);
+        Frames(31);
+        Assert.True(arm.GetPosition() == new Vector3(0, 0, 1));
+        Assert.Equal(new[] { north }, arm.GetNeighbors());
+        r.Trigger(null);   // ping-pong turns back
+        Frames(15);
+        r.Untrigger(null);   // and back again from half way
+        Frames(16);
+        Assert.True(arm.GetPosition() == new Vector3(0, 0, 1));
+        r.Trigger(null);
+        Frames(31);
+        Assert.Equal(new[] { east }, arm.GetNeighbors());
+    }
+
+    static TriggeredObject Triggered(TriggeredObject.triggerBehavior behavior, params GameObject[] others)
+    {
+        TriggeredObject t = Make<TriggeredObject>("Triggered");
+        t.behavior = behavior;
+        t.objectsToTrigger = others;
+        return t;
+    }
+
+    [Fact]
+    public void TriggeredObject_CountDelayAndDirection()
+    {
+        Probe p = NewProbe(), q = NewProbe(), r = NewProbe();
+        TriggeredObject every2nd = Triggered(TriggeredObject.triggerBehavior.TriggerOthers, p.gameObject);
+        every2nd.modularity = 2;
+        every2nd.delay = 0.5f;
+        TriggeredObject once = Triggered(TriggeredObject.triggerBehavior.TriggerOthers, q.gameObject);
+        once.triggersMultiple = false;
+        TriggeredObject untriggerOnly = Triggered(TriggeredObject.triggerBehavior.TriggerOthers, r.gameObject);
+        untriggerOnly.onlyUntriggers = true;
+        Triggerable e = Scenes.Activate(every2nd), o = Scenes.Activate(once), u = Scenes.Activate(untriggerOnly);
+        e.Trigger(null);
+        Frames(20);
+        Assert.Equal(0, p.on);
+        e.Trigger(null);
+        Frames(10);
+        Assert.Equal(0, p.on);
+        Frames(10);
+        Assert.Equal(1, p.on);
+        e.Untrigger(null);   // a delayed untrigger hands on Untrigger
+        Frames(20);
+        Assert.Equal(new[] { 1, 1 }, new[] { p.on, p.off });
+        e.Trigger(null);
+        e.Trigger(null);
+        Frames(20);
+        Assert.Equal(new[] { 2, 1 }, new[] { p.on, p.off });
+        o.Trigger(null);
+        o.Trigger(null);
+        u.Trigger(null);
+        u.Untrigger(null);
+        Assert.Equal(new[] { 1, 0, 1 }, new[] { q.on, r.on, r.off });
+    }
+
+    [Fact]
+    public void TriggeredObject_ChildTerrainAndBlend()
+    {
+        TriggeredObject children = Triggered(TriggeredObject.triggerBehavior.ToggleChild);
+        Scenes.Make("A", children.transform, false, true);
+        Scenes.Make("B", children.transform).SetActive(false);
+        Node tile = Scenes.Tile(0, 0);
+        TriggeredObject terrain = Triggered(TriggeredObject.triggerBehavior.ChangeNodeTerrain);
+        terrain.nodesToChange = new[] { tile };
+        terrain.terrains = new List<string> { "Snow", "Sand" };
+        TriggeredObject blend = Triggered(TriggeredObject.triggerBehavior.BlendShape);
+        SkinnedMeshRenderer mesh = Scenes.Make("Mesh", blend.transform, false, true).AddComponent<SkinnedMeshRenderer>();
+        Triggerable c = Scenes.Activate(children), t = Scenes.Activate(terrain), b = Scenes.Activate(blend);
+        c.Trigger(null);
+        Assert.True(children.transform.GetChild(1).gameObject.activeSelf);
+        c.Trigger(null);   // loops back to the first child
+        Assert.True(children.transform.GetChild(0).gameObject.activeSelf);
+        Assert.False(children.transform.GetChild(1).gameObject.activeSelf);
+        t.Trigger(null);
+        t.Trigger(null);
+        Assert.Equal("Sand", tile.terrain);
+        t.Untrigger(null);
+        t.Untrigger(null);
+        t.Untrigger(null);   // wraps from the node's own terrain to the last
+        Assert.Equal("Sand", tile.terrain);
+        b.Trigger(null);
+        Frames(15);
+        Assert.Equal(50, mesh.GetBlendShapeWeight(0), 0);
+        Frames(16);
+        Assert.Equal(100, mesh.GetBlendShapeWeight(0));
+        b.Trigger(null);
+        Frames(31);
+        Assert.Equal(0, mesh.GetBlendShapeWeight(0));
+    }
+
+    [Fact]
+    public void Scalers_CycleAndReach()
+    {
+        ScalingObject cycle = Make<ScalingObject>("Cycle");
+        cycle.targetValues = new List<float> { 2, 3 };
+        ScaleToTarget to = Make<ScaleToTarget>("To");
+        to.targetValue = 4;
+        GrowingLight grow = Make<GrowingLight>("Grow");
+        grow.gameObject.AddComponent<Light>().range = 2;
+        grow.gameObject.AddComponent<WssLight>().range = 2;
+        grow.targetRadius = 6;
+        Triggerable c = Scenes.Activate(cycle), t = Scenes.Activate(to), g = Scenes.Activate(grow);
+        Frames(1);
+        float[] seen = new float[4];
+        for (int i = 0; i < 4; i++) { if (i < 3) c.Trigger(null); else c.Untrigger(null); Frames(10); seen[i] = cycle.transform.localScale.x; }
+        Assert.Equal(new float[] { 2, 3, 1, 3 }, seen);
+        t.Trigger(null);
+        Frames(4);
+        Assert.Equal(2.6f, to.transform.localScale.x, 4);
+        Frames(6);
+        Assert.Equal(4, to.transform.localScale.x);
+        g.Trigger(null);
+        Frames(31);
+        Assert.Equal(6, grow.GetComponent<WssLight>().range);
+        g.Untrigger(null);
+        Frames(15);
+        Assert.Equal(4, grow.GetComponent<WssLight>().range, 4);
+        g.Trigger(null);   // turns back from half way
+        Frames(16);
+        Assert.Equal(6, grow.GetComponent<WssLight>().range);
+    }
+
+    [Fact]
+    public void Animated_ChandelierWaterfallSpin()
+    {
+        Chandelier_6_5 chandelier = Make<Chandelier_6_5>("Chandelier");
+        Animator anim = chandelier.gameObject.AddComponent<Animator>();
+        Waterfall_4_4 waterfall = Make<Waterfall_4_4>("Waterfall");
+        SkinnedMeshRenderer mesh = Scenes.Make("Mesh", waterfall.transform).AddComponent<SkinnedMeshRenderer>();
+        Spin spin = Make<Spin>("Spin");
+        spin.spinSpeed = 90;
+        spin.direction = AxisUtil.Axis.Y;
+        Triggerable c = Scenes.Activate(chandelier), w = Scenes.Activate(waterfall);
+        Scenes.Activate(spin);
+        foreach (string name in new[] { "triggerMoveLeft", "triggerDoneMoving", "triggerMoveRight" })
+        {
+            Assert.False(anim.parameters.ContainsKey(name));
+            c.Trigger(null);
+            Assert.True((bool)anim.parameters[name]);
+        }
+        w.Trigger(null);
+        Frames(52);   // half way, after the delay
+        Assert.Equal(new[] { 0f, 100f }, new[] { mesh.GetBlendShapeWeight(0), mesh.GetBlendShapeWeight(1) }.Select(v => Mathf.Round(v)));
+        Frames(20);
+        Assert.Equal(new[] { 0f, 0f }, new[] { mesh.GetBlendShapeWeight(0), mesh.GetBlendShapeWeight(1) });
+        w.Untrigger(null);   // back at once, over a third of the time
+        Frames(11);
+        Assert.Equal(new[] { 100f, 0f }, new[] { mesh.GetBlendShapeWeight(0), mesh.GetBlendShapeWeight(1) });
+        Assert.Equal(83 * 3, spin.transform.eulerAngles.y, 2);   // 90 degrees a second for 83 frames
+    }
+
+    [Fact]
+    public void Follow_PositionMovementRotation()
+    {
+        Node east = Scenes.Tile(1, 0);
+        Transform leader = new GameObject("Leader").transform;
+        leader.position = new Vector3(5, 0, 5);
+        Follow same = Make<Follow>("Same"), movement = Make<Follow>("Movement"), rotation = Make<Follow>("Rotation");
+        Scenes.Tile(0, 0).transform.SetParent(same.transform);
+        same.objectToFollow = movement.objectToFollow = rotation.objectToFollow = leader.gameObject;
+        movement.behaviour = Follow.followBehaviour.followMovement;
+        movement.directionToFollow = new Vector3(1, 0, 0);
+        rotation.behaviour = Follow.followBehaviour.followRotation;
+        Scenes.Activate(same);
+        Scenes.Activate(movement);
+        Scenes.Activate(rotation);
+        Frames(2);
+        Assert.Empty(same.GetComponentInChildren<Node>().GetNeighbors());
+        leader.position = Vector3.zero;
+        leader.rotation = Quaternion.Euler(0, 90, 0);
+        Frames(1);
+        Assert.Equal(new[] { east }, same.GetComponentInChildren<Node>().GetNeighbors());
+        Assert.True(movement.transform.position == new Vector3(-5, 0, 0));
+        Assert.Equal(90, rotation.transform.eulerAngles.y, 3);
+    }
+
+    [Fact]
+    public void CameraMotion_PlayerCrossings()
+    {
+        StartLevel();
+        CameraMotion motion = Make<CameraMotion>("CameraRig");
+        Camera cam = Scenes.Make("Cam", motion.transform, false, true).AddComponent<Camera>();
+        cam.orthographicSize = 5;
+        motion.direction = AxisUtil.Axis.Z;
+        motion.playerPositions = new[] { -0.5f };
+        motion.camPositions = new[] { 0f, 4 };
+        motion.camSizes = new[] { 5f, 7 };
+        motion.basedOnPlayerMovement = true;
+        Scenes.Activate(motion);
+        WalkTo(0, 0);
+        Assert.True(motion.transform.position == new Vector3(0, 0, 4));
+        Assert.Equal(7, cam.orthographicSize, 4);
+        WalkTo(0, -1);
+        Assert.True(motion.transform.position == Vector3.zero);
+        Assert.Equal(5, cam.orthographicSize, 4);
     }
 }
