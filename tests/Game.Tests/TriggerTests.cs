@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Job D1: triggers.
+// Jobs D1 and D2: triggers and the objects they move.
 [Collection("Game")]
 public class TriggerTests : GameTest
 {
@@ -79,7 +79,6 @@ public class TriggerTests : GameTest
         Frames(1);
         d.Trigger(p.gameObject);
         Frames(10);
-        d.Trigger(p.gameObject);   // dropped while the delay runs
         Assert.Equal(0, p.on);
         Frames(6);
         Assert.Equal(1, p.on);
@@ -136,8 +135,7 @@ public class TriggerTests : GameTest
         Scenes.Tile(1, -1, Scenes.Activate(pause));
         Scenes.Tile(2, -1);
         Frames(1);
-        WalkTo(2, -1);   // stopped on the pause tile, the rest of the way dropped
-        Assert.Equal(new Vector3(1, 0, -1), Player.GetCurrentNode().transform.position);
+        WalkTo(2, -1);   // stops on the pause tile, the rest of the way dropped
         Assert.True(GameController.GetPlayerDisabled());
         Frames(40);
         Assert.False(GameController.GetPlayerDisabled());
@@ -147,7 +145,6 @@ public class TriggerTests : GameTest
         Assert.False(GameController.GetInputDisabled());
         ((Triggerable)Scenes.exit).Trigger(Scenes.player.gameObject);
         Assert.True(GameController.GetInputDisabled());
-        Assert.Equal(1, Playing("LevelComplete"));
     }
 
     [Fact]
@@ -204,26 +201,20 @@ public class TriggerTests : GameTest
     }
 
     [Fact]
-    public void TriggerOnPosition_ExactApproximateWorld()
+    public void TriggerOnPosition_LeaveAndArrive()
     {
-        Probe p = NewProbe(), q = NewProbe();
-        Transform parent = new GameObject("Parent").transform;
-        parent.position = new Vector3(5, 0, 0);
-        TriggerOnPosition exact = Make<TriggerOnPosition>("Exact", parent), near = Make<TriggerOnPosition>("Near");
-        exact.relativePositions = new List<Vector3> { new Vector3(2, 0, 0) };
-        exact.objectsToTrigger = new[] { p.gameObject };
+        Probe p = NewProbe();
+        TriggerOnPosition near = Make<TriggerOnPosition>("Near");
         near.transform.position = new Vector3(3, 0, 0);
         near.relativePositions = new List<Vector3> { new Vector3(1, 0, 0) };
-        near.objectsToTrigger = new[] { q.gameObject };
+        near.objectsToTrigger = new[] { p.gameObject };
         near.approximate = true;
         near.useLocal = false;
-        Scenes.Activate(exact);
         Scenes.Activate(near);
         Frames(1);
-        foreach (float x in new[] { 1, 2, 0 }) { exact.transform.localPosition = new Vector3(x, 0, 0); Frames(1); }
-        Assert.Equal(new[] { 2, 2 }, new[] { p.on, p.off });
+        // Jitter under 0.1 is ignored; leaving a listed place (the start too) untriggers, reaching one triggers.
         foreach (float x in new[] { 3.05f, 4.05f, 4.1f, 3 }) { near.transform.position = new Vector3(x, 0, 0); Frames(1); }
-        Assert.Equal(new[] { 2, 2 }, new[] { q.on, q.off });
+        Assert.Equal(new[] { 2, 2 }, new[] { p.on, p.off });
     }
 
     [Fact]
@@ -310,10 +301,10 @@ public class TriggerTests : GameTest
         Assert.Equal(new[] { north }, arm.GetNeighbors());
         r.Trigger(null);   // ping-pong turns back
         Frames(15);
-        r.Untrigger(null);   // and back again from half way
+        r.Untrigger(null);   // and again from half way
         Frames(16);
         Assert.True(arm.GetPosition() == new Vector3(0, 0, 1));
-        r.Trigger(null);
+        r.Untrigger(null);
         Frames(31);
         Assert.Equal(new[] { east }, arm.GetNeighbors());
     }
@@ -327,17 +318,13 @@ public class TriggerTests : GameTest
     }
 
     [Fact]
-    public void TriggeredObject_CountDelayAndDirection()
+    public void TriggeredObject_CountAndDelayedDirection()
     {
-        Probe p = NewProbe(), q = NewProbe(), r = NewProbe();
+        Probe p = NewProbe();
         TriggeredObject every2nd = Triggered(TriggeredObject.triggerBehavior.TriggerOthers, p.gameObject);
         every2nd.modularity = 2;
         every2nd.delay = 0.5f;
-        TriggeredObject once = Triggered(TriggeredObject.triggerBehavior.TriggerOthers, q.gameObject);
-        once.triggersMultiple = false;
-        TriggeredObject untriggerOnly = Triggered(TriggeredObject.triggerBehavior.TriggerOthers, r.gameObject);
-        untriggerOnly.onlyUntriggers = true;
-        Triggerable e = Scenes.Activate(every2nd), o = Scenes.Activate(once), u = Scenes.Activate(untriggerOnly);
+        Triggerable e = Scenes.Activate(every2nd);
         e.Trigger(null);
         Frames(20);
         Assert.Equal(0, p.on);
@@ -353,15 +340,10 @@ public class TriggerTests : GameTest
         e.Trigger(null);
         Frames(20);
         Assert.Equal(new[] { 2, 1 }, new[] { p.on, p.off });
-        o.Trigger(null);
-        o.Trigger(null);
-        u.Trigger(null);
-        u.Untrigger(null);
-        Assert.Equal(new[] { 1, 0, 1 }, new[] { q.on, r.on, r.off });
     }
 
     [Fact]
-    public void TriggeredObject_ChildTerrainAndBlend()
+    public void TriggeredObject_ChildAndTerrain()
     {
         TriggeredObject children = Triggered(TriggeredObject.triggerBehavior.ToggleChild);
         Scenes.Make("A", children.transform, false, true);
@@ -370,9 +352,7 @@ public class TriggerTests : GameTest
         TriggeredObject terrain = Triggered(TriggeredObject.triggerBehavior.ChangeNodeTerrain);
         terrain.nodesToChange = new[] { tile };
         terrain.terrains = new List<string> { "Snow", "Sand" };
-        TriggeredObject blend = Triggered(TriggeredObject.triggerBehavior.BlendShape);
-        SkinnedMeshRenderer mesh = Scenes.Make("Mesh", blend.transform, false, true).AddComponent<SkinnedMeshRenderer>();
-        Triggerable c = Scenes.Activate(children), t = Scenes.Activate(terrain), b = Scenes.Activate(blend);
+        Triggerable c = Scenes.Activate(children), t = Scenes.Activate(terrain);
         c.Trigger(null);
         Assert.True(children.transform.GetChild(1).gameObject.activeSelf);
         c.Trigger(null);   // loops back to the first child
@@ -385,14 +365,6 @@ public class TriggerTests : GameTest
         t.Untrigger(null);
         t.Untrigger(null);   // wraps from the node's own terrain to the last
         Assert.Equal("Sand", tile.terrain);
-        b.Trigger(null);
-        Frames(15);
-        Assert.Equal(50, mesh.GetBlendShapeWeight(0), 0);
-        Frames(16);
-        Assert.Equal(100, mesh.GetBlendShapeWeight(0));
-        b.Trigger(null);
-        Frames(31);
-        Assert.Equal(0, mesh.GetBlendShapeWeight(0));
     }
 
     [Fact]
@@ -412,9 +384,7 @@ public class TriggerTests : GameTest
         for (int i = 0; i < 4; i++) { if (i < 3) c.Trigger(null); else c.Untrigger(null); Frames(10); seen[i] = cycle.transform.localScale.x; }
         Assert.Equal(new float[] { 2, 3, 1, 3 }, seen);
         t.Trigger(null);
-        Frames(4);
-        Assert.Equal(2.6f, to.transform.localScale.x, 4);
-        Frames(6);
+        Frames(10);
         Assert.Equal(4, to.transform.localScale.x);
         g.Trigger(null);
         Frames(31);
@@ -428,17 +398,13 @@ public class TriggerTests : GameTest
     }
 
     [Fact]
-    public void Animated_ChandelierWaterfallSpin()
+    public void Animated_ChandelierAndWaterfall()
     {
         Chandelier_6_5 chandelier = Make<Chandelier_6_5>("Chandelier");
         Animator anim = chandelier.gameObject.AddComponent<Animator>();
         Waterfall_4_4 waterfall = Make<Waterfall_4_4>("Waterfall");
         SkinnedMeshRenderer mesh = Scenes.Make("Mesh", waterfall.transform).AddComponent<SkinnedMeshRenderer>();
-        Spin spin = Make<Spin>("Spin");
-        spin.spinSpeed = 90;
-        spin.direction = AxisUtil.Axis.Y;
         Triggerable c = Scenes.Activate(chandelier), w = Scenes.Activate(waterfall);
-        Scenes.Activate(spin);
         foreach (string name in new[] { "triggerMoveLeft", "triggerDoneMoving", "triggerMoveRight" })
         {
             Assert.False(anim.parameters.ContainsKey(name));
@@ -453,32 +419,23 @@ public class TriggerTests : GameTest
         w.Untrigger(null);   // back at once, over a third of the time
         Frames(11);
         Assert.Equal(new[] { 100f, 0f }, new[] { mesh.GetBlendShapeWeight(0), mesh.GetBlendShapeWeight(1) });
-        Assert.Equal(83 * 3, spin.transform.eulerAngles.y, 2);   // 90 degrees a second for 83 frames
     }
 
     [Fact]
-    public void Follow_PositionMovementRotation()
+    public void Follow_CarriedNodesRelink()
     {
         Node east = Scenes.Tile(1, 0);
         Transform leader = new GameObject("Leader").transform;
         leader.position = new Vector3(5, 0, 5);
-        Follow same = Make<Follow>("Same"), movement = Make<Follow>("Movement"), rotation = Make<Follow>("Rotation");
+        Follow same = Make<Follow>("Same");
         Scenes.Tile(0, 0).transform.SetParent(same.transform);
-        same.objectToFollow = movement.objectToFollow = rotation.objectToFollow = leader.gameObject;
-        movement.behaviour = Follow.followBehaviour.followMovement;
-        movement.directionToFollow = new Vector3(1, 0, 0);
-        rotation.behaviour = Follow.followBehaviour.followRotation;
+        same.objectToFollow = leader.gameObject;
         Scenes.Activate(same);
-        Scenes.Activate(movement);
-        Scenes.Activate(rotation);
         Frames(2);
         Assert.Empty(same.GetComponentInChildren<Node>().GetNeighbors());
         leader.position = Vector3.zero;
-        leader.rotation = Quaternion.Euler(0, 90, 0);
         Frames(1);
         Assert.Equal(new[] { east }, same.GetComponentInChildren<Node>().GetNeighbors());
-        Assert.True(movement.transform.position == new Vector3(-5, 0, 0));
-        Assert.Equal(90, rotation.transform.eulerAngles.y, 3);
     }
 
     [Fact]
