@@ -119,10 +119,10 @@ namespace UnityEngine
         {
             GameObject over = null;
             if (Camera.main && Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out RaycastHit hit)) over = (hit.collider.GetComponentInParent<Rigidbody>() ?? (Component)hit.collider).gameObject;
-            if (over != hovered) { ToObject(hovered, "OnMouseExit"); ToObject(over, "OnMouseEnter"); hovered = over; }
-            ToObject(over, "OnMouseOver");
             if (Input.GetMouseButton(0) && !Input.wasHeld) { pressed = over; ToObject(over, "OnMouseDown"); }
             if (!Input.GetMouseButton(0) && Input.wasHeld) { ToObject(pressed, "OnMouseUp"); pressed = null; }
+            if (over != hovered) { ToObject(hovered, "OnMouseExit"); ToObject(over, "OnMouseEnter"); hovered = over; }
+            ToObject(over, "OnMouseOver");
         }
 
         internal static void EndOfFrame()
