@@ -13,7 +13,8 @@ public static class Program
 
     public static void Main()
     {
-        EngineDriver.sceneBuilder = Scenes.Build;
+        // What shows while a scene loads, then the scene's objects.
+        EngineDriver.sceneBuilder = i => { Console.WriteLine("  loading: " + Screen()); Scenes.Build(i); };
         Scenes.Build(0);
         EngineDriver.Frame(FRAME);
         Console.WriteLine(Screen());

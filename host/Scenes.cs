@@ -113,7 +113,7 @@ public static class Scenes
         ui.screenCover.appearingCanvasGroup.alpha = 0;
         Reveal(ui.levelTitleCard);
         Reveal(ui.cutsceneTitleCard);
-        Reveal(ui.loadingTip);
+        Reveal(Group("LoadingIndicator", ui.loadingTip.transform));
         Reveal(ui.tapToStart);
         Texts(ui.levelTitleCard, 2, "Title");
         Texts(ui.cutsceneTitleCard, 2, "Title");
