@@ -2,7 +2,7 @@
  * Plays the named sounds listed in the inspector through a pool of AudioSources kept on child
  * objects of this one. A volume of -1 means the sound's own volume and a spatial blend of -1 the
  * sound's own blend; the sound-effects setting scales every volume handed out. Sources from
- * PlaySound go back to the pool by themselves once they stop. FadeOut fades every playing source
+ * PlaySound go back to the pool by themselves once they end (not while paused). FadeOut fades every playing source
  * except the non-fading ones; EndLevel(false) takes the faded ones back. The single instance
  * survives scene loads.
  */
@@ -47,7 +47,7 @@ public class SoundManager : MonoBehaviour
     {
         for (int i = oneShots.Count - 1; i >= 0; --i)
         {
-            if (!oneShots[i].isPlaying)
+            if (!oneShots[i].isPlaying && oneShots[i].time == 0)
             {
                 ReturnAudioSource(oneShots[i]);
             }

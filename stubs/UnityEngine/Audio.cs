@@ -7,7 +7,8 @@ namespace UnityEngine {
 
 	public enum AudioRolloffMode { Logarithmic }
 
-	// isPlaying follows the game clock: a non-looping clip stops once its length has passed; Play resumes a paused source.
+	// isPlaying follows the game clock: a non-looping clip stops once its length has passed; Play resumes a paused source;
+	// time is the play position, 0 once stopped or ended.
 	public sealed class AudioSource : Behaviour {
 		float from, pausedAt = -1;
 		bool on;
@@ -21,6 +22,7 @@ namespace UnityEngine {
 		public float maxDistance { get; set; } = 500;
 		public AudioRolloffMode rolloffMode { get; set; }
 		public bool isPlaying => on && pausedAt < 0 && clip != null && (loop || Time.clock - from < clip.length);
+		public float time => pausedAt >= 0 ? pausedAt - from : isPlaying ? (Time.clock - from) % clip.length : 0;
 		public void Play() { from = pausedAt < 0 ? Time.clock : from + Time.clock - pausedAt; pausedAt = -1; on = true; }
 		public void Pause() { if (isPlaying) pausedAt = Time.clock; }
 		public void UnPause() { if (pausedAt >= 0) Play(); }

@@ -1,0 +1,130 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+[Collection("Game")]
+public class SoundTests : GameTest
+{
+    CutsceneManager cutscene;
+    GameObject off, on;
+    Light light;
+    Renderer painted;
+
+    static AudioSource Playing(string clip) { return EngineDriver.FindAll<AudioSource>().FirstOrDefault(s => s && s.isPlaying && s.clip && s.clip.name == clip); }
+
+    static GameObject Thing(string name, bool active = true) { GameObject go = Scenes.Make(name); go.SetActive(active); return go; }
+
+    static CutsceneManager.Moment Moment(float time, CutsceneManager.CutsceneAction action, GameObject go, float value = 0, string text = "")
+    {
+        return new CutsceneManager.Moment { time = time, action = action, theObject = go, value = value, text = text };
+    }
+
+    // World 0's last scene (5), a cutscene: models, a light, and its moments.
+    void Cutscene()
+    {
+        cutscene = Scenes.Make("CutsceneManager").AddComponent<CutsceneManager>();
+        cutscene.models = Thing("Models");
+        Scenes.Make("Model", cutscene.models.transform, false, true).AddComponent<Animator>();
+        off = Thing("Off");
+        on = Thing("On", false);
+        GameObject lamp = Thing("Lamp");
+        light = lamp.AddComponent<Light>();
+        light.range = 5;
+        cutscene.allWssLights = new[] { lamp.AddComponent<WssLight>() };
+        cutscene.allPFXs = new ParticleSystem[0];
+        painted = Thing("Painted").AddComponent<Renderer>();
+        ContinuingSound loop = Thing("Loop").AddComponent<ContinuingSound>();
+        loop.duringSound = "Ambience";
+        cutscene.cutsceneDuration = 2;
+        cutscene.fadeOutTime = 1;
+        cutscene.CutsceneMoments = new[] {
+            Moment(0.1f, CutsceneManager.CutsceneAction.GO_TURN_OFF, off),
+            Moment(0.2f, CutsceneManager.CutsceneAction.GO_TURN_ON, on),
+            Moment(0.3f, CutsceneManager.CutsceneAction.LIGHT_RESIZE, lamp, 3),
+            new CutsceneManager.Moment { time = 0.4f, action = CutsceneManager.CutsceneAction.MATERIAL_CHANGE, theObject = painted.gameObject, material = new Material((Shader)null) { name = "Night" } },
+            Moment(0.5f, CutsceneManager.CutsceneAction.PLAY_SOUND, null, 0, "Music"),
+            Moment(0.6f, CutsceneManager.CutsceneAction.TRIGGER, loop.gameObject) };
+        Scenes.Activate(cutscene);
+    }
+
+    // Boot, then GlobalController.LoadLevel(5): the loading scene with the sound controllers, then the cutscene.
+    void BootToCutscene()
+    {
+        EngineDriver.sceneBuilder = i => { if (i == 5) Cutscene(); else Scenes.Build(i); };
+        Scenes.Build(0);
+        Frames(2);
+        GlobalController.LoadLevel(5);
+        Frames(3);
+    }
+
+    [Fact]
+    public void F1_Cutscene()
+    {
+        BootToCutscene();
+        Assert.Equal(5, EngineDriver.activeScene);
+        Frames(30);
+        Assert.True(off.activeSelf);   // held on the title card
+        Scenes.ui.HideTitleCard(true);
+        Frames(20);
+        Assert.False(off.activeSelf);
+        Assert.True(on.activeSelf);
+        Assert.Equal(3, light.range);
+        Assert.Equal("Night (Instance)", painted.material.name);
+        AudioSource music = Playing("Music");
+        Assert.NotNull(music);
+        Assert.True(Playing("Ambience").loop);
+
+        Scenes.ui.PauseCutscene();
+        Frames(30);
+        Assert.False(music.isPlaying);
+        Assert.Equal(0, cutscene.models.GetComponentInChildren<Animator>().speed);
+        Scenes.ui.UnpauseCutscene();
+        Frames(24);
+        Assert.True(music.isPlaying);
+        Frames(5);
+        Assert.False(music.isPlaying);   // the rest of its second, not a new start
+
+        CutsceneUI ui = Thing("CutsceneUI").AddComponent<CutsceneUI>();
+        ui.FastForward();
+        Frames(14);   // 0.93 s of cutscene: past its end, half faded
+        ui.SlowDown();
+        Assert.Equal(1, Time.timeScale);
+        Assert.InRange(light.range, 1, 2);
+        Frames(18);
+        Assert.Equal(7, EngineDriver.activeScene);   // through world 1's loading scene
+    }
+
+    [Fact]
+    public void F2_Sounds()
+    {
+        BootToLevel();
+        Footstepper feet = Scenes.player.transform.GetChild(0).gameObject.AddComponent<Footstepper>();
+        ContinuingSound hum = Thing("Hum").AddComponent<ContinuingSound>();
+        hum.duringSound = "Ambience";
+        hum.isPlaying = true;
+        Scenes.ui.HideTitleCard();
+        Frames(1);
+        AudioSource tap = Playing("TapToStart");
+        Assert.Equal(1, tap.volume);
+        feet.DoFootstep(1);
+        AudioSource step = EngineDriver.FindAll<AudioSource>().Single(s => s.isPlaying && s.spatialBlend == 1);
+        Assert.Equal("Step", step.clip.name);
+        Assert.Equal(3, step.maxDistance);
+        Assert.True(Vector3.Distance(Scenes.player.transform.position + new Vector3(0.1f, 0, 0.11f), step.transform.position) < 1e-4);
+        Frames(30);
+        Assert.False(tap.isPlaying);
+
+        int sources = EngineDriver.FindAll<AudioSource>().Length;
+        GameController.EndLevel();
+        AudioSource end = Playing("LevelComplete");
+        Assert.Equal(sources, EngineDriver.FindAll<AudioSource>().Length);   // an ended one, back from the pool
+        AudioSource loop = EngineDriver.FindAll<AudioSource>().First(s => s.isPlaying && s.loop && s.clip.name == "Ambience");
+        Frames(30);
+        Assert.InRange(loop.volume, 0.4f, 0.6f);   // halfway through the fade
+        Assert.Equal(1, end.volume);               // the level-complete sound doesn't fade
+        Frames(32);
+        Assert.Equal(3, EngineDriver.activeScene);
+        Assert.False(loop.isPlaying);   // taken back with the level
+    }
+}
