@@ -10,7 +10,7 @@ using UnityEngine.UI;
 public static class Scenes
 {
     static readonly byte[] loadingScenes = { 1, 6, 14, 21, 29, 36, 43, 50 };
-    static readonly string[] sounds = { "LevelComplete", "TapToStart", "OpenMenu", "CloseMenu", "ButtonPress", "ButtonRelease", "Step", "Music", "Ambience" };
+    static readonly string[] sounds = { "LevelComplete", "TapToStart", "OpenMenu", "CloseMenu", "ButtonPress", "ButtonRelease", "Step", "Music", "Ambience", "Wind", "Breath" };
 
     public static uiController ui;
     public static Player player;
@@ -176,10 +176,12 @@ public static class Scenes
         }
         Activate(pool);
         FXMachine fx = Make("FXMachine").AddComponent<FXMachine>();
-        fx.soundStreams = new[] { new FXMachine.SoundStream { name = "Ambience", enabled = true, soundList = new[] { "Ambience" }, minCalmTime = 1, maxCalmTime = 2 } };
+        fx.soundStreams = new[] { new FXMachine.SoundStream { name = "Ambience", enabled = true, soundList = new[] { "Ambience" }, minCalmTime = 1, maxCalmTime = 2 },
+            new FXMachine.SoundStream { name = "Wind", loops = true, minVolume = 1, soundList = new[] { "Wind" } } };
         Activate(fx);
         BreathManager breath = Make("BreathManager").AddComponent<BreathManager>();
-        breath.easySlowSound = breath.easyFastSound = breath.hardSlowSound = breath.hardFastSound = breath.idleSound = breath.recoverSound = "Step";
+        breath.easySlowSound = breath.easyFastSound = breath.hardSlowSound = breath.hardFastSound = "Breath";
+        breath.idleSound = breath.recoverSound = "Step";
         Activate(breath);
     }
 

@@ -48,7 +48,7 @@ public class ContinuingSound : MonoBehaviour, Triggerable, Scalable
 			if (duringSource) {
 				duringSource.volume = Mathf.Lerp(targetVolume, previousVolume, easeTimer / easeTime);
 
-				if (easeTimer >= 0 && duringSource.volume == 0) {
+				if (easeTimer <= 0 && duringSource.volume == 0) {
 					duringSource.loop = false;
 					duringSource.Stop();
 					SoundManager.ReturnAudioSource(duringSource);

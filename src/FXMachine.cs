@@ -307,8 +307,11 @@ public class FXMachine : MonoBehaviour
                 // playNextSound is measured in time since level load, which restarts with the next
                 // scene; shifting it back keeps each stream's remaining wait.
                 _instance.soundStreams[j].playNextSound -= Time.timeSinceLevelLoad;
+                _instance.soundStreams[j].enabled = false;
             }
+            // The faded loops go back with SoundManager.EndLevel; StartLevel starts them afresh
             _instance.audioSources.Clear();
+            _instance.loopingSourcesDict.Clear();
         }
     }
 }

@@ -127,4 +127,107 @@ public class SoundTests : GameTest
         Assert.Equal(3, EngineDriver.activeScene);
         Assert.False(loop.isPlaying);   // taken back with the level
     }
+
+    [Fact]
+    public void F3_Music()
+    {
+        BootToLevel();
+        AudioSource music = EngineDriver.FindAll<MusicManager>()[0].layers[0];
+        Assert.False(music.isPlaying);
+        Scenes.ui.HideTitleCard();
+        Frames(60);
+        Assert.True(music.isPlaying && music.loop);
+        Assert.Equal(1, music.volume);
+        Scenes.ui.SetLevelPaused(true);
+        Frames(2);
+        Assert.False(music.isPlaying);
+        Scenes.ui.SetLevelPaused(false);
+        Assert.True(music.isPlaying);
+        GameController.EndLevel();
+        Frames(30);
+        Assert.InRange(music.volume, 0.4f, 0.6f);
+    }
+
+    // Each solved puzzle (a LevelProgress TriggeredObject) fades the next layer in, and untriggering
+    // fades it out; the music setting mutes the layers and the title music.
+    [Fact]
+    public void F3_SolveStepsAndMusicSetting()
+    {
+        Scenes.Build(0);
+        MusicManager music = Scenes.Make("MusicManager").AddComponent<MusicManager>();
+        music.layers = new[] { music.gameObject.AddComponent<AudioSource>(), music.gameObject.AddComponent<AudioSource>() };
+        Scenes.Activate(music);
+        TriggeredObject puzzle = Thing("Puzzle").AddComponent<TriggeredObject>();
+        puzzle.behavior = TriggeredObject.triggerBehavior.LevelProgress;
+        puzzle.objectsToTrigger = new GameObject[0];
+        Frames(1);
+        MusicManager.StartMusic();
+        Frames(60);
+        Assert.Equal(new[] { 1f, 0 }, music.layers.Select(l => l.volume));
+        ((Triggerable)puzzle).Trigger(null);
+        Frames(61);
+        Assert.Equal(new[] { 1f, 1 }, music.layers.Select(l => l.volume));
+        ((Triggerable)puzzle).Untrigger(null);
+        Frames(61);
+        Assert.Equal(new[] { 1f, 0 }, music.layers.Select(l => l.volume));
+
+        Scenes.ui.eventSystem.SetSelectedGameObject(Scenes.ui.musicToggle);
+        Scenes.ui.ToggleMusicEnabled();
+        Frames(1);
+        Assert.Equal(0, music.layers[0].volume);
+        EngineDriver.Reset(saveFolder);   // a restart with music off
+        Scenes.Build(0);
+        Frames(2);
+        Assert.Equal(0, Scenes.ui.introMusicAudioSource.volume);
+    }
+
+    [Fact]
+    public void F4_AmbienceAndLoops()
+    {
+        BootToLevel();
+        Scenes.ui.HideTitleCard();
+        Frames(60);
+        AudioSource wind = Playing("Wind");
+        Assert.True(wind.loop);
+        Assert.Equal(1, wind.volume);
+        Click(TilePixel(0, 0));
+        Frames(3);
+        AudioSource breath = Playing("Breath");
+        Assert.True(breath.loop);
+        Assert.InRange(breath.volume, 0.1f, 0.3f);   // fading in as the player walks
+        Frames(60);
+        Assert.False(breath.isPlaying);   // faded out (5 s a volume) once it stands, back in the pool
+        GameController.EndLevel();
+        Frames(30);
+        Assert.InRange(wind.volume, 0.4f, 0.6f);
+        Frames(32);
+        Assert.Equal(3, EngineDriver.activeScene);
+        Frames(60);
+        Assert.Equal(1, Playing("Wind").volume);   // back for the next level of the world
+    }
+
+    // Triggered on, the loop eases in; triggered off, it eases out, then stops and goes back to the pool.
+    [Fact]
+    public void F4_ContinuingSoundFadesOutAndStops()
+    {
+        BootToLevel();
+        ContinuingSound hum = Thing("Hum").AddComponent<ContinuingSound>();
+        hum.duringSound = "ButtonPress";
+        hum.endSound = "CloseMenu";
+        hum.easeTime = 1;
+        Frames(1);
+        ((Triggerable)hum).Trigger(null);
+        AudioSource loop = EngineDriver.FindAll<AudioSource>().Last(s => s.isPlaying && s.clip.name == "ButtonPress");
+        Frames(15);
+        Assert.InRange(loop.volume, 0.4f, 0.6f);
+        Frames(16);
+        Assert.Equal(1, loop.volume);
+        ((Triggerable)hum).Untrigger(null);
+        Assert.NotNull(Playing("CloseMenu"));
+        Frames(15);
+        Assert.InRange(loop.volume, 0.4f, 0.6f);
+        Frames(16);
+        Assert.False(loop.isPlaying);
+        Assert.Same(loop, SoundManager.GetBlankAudioSource());
+    }
 }
