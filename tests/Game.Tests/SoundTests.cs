@@ -230,4 +230,39 @@ public class SoundTests : GameTest
         Assert.False(loop.isPlaying);
         Assert.Same(loop, SoundManager.GetBlankAudioSource());
     }
+
+    // A sound the cutscene's thunk sets up waits for the title card to go; skipping loads the next
+    // world's loading scene with fresh controllers.
+    [Fact]
+    public void F1_SkipWithThunkSound()
+    {
+        BootToCutscene();
+        cutscene.models.AddComponent<CutsceneSoundThunk>().PlaySound("OpenMenu");
+        Frames(2);
+        Assert.Null(Playing("OpenMenu"));
+        Scenes.ui.HideTitleCard(true);
+        AudioSource thunk = Playing("OpenMenu");
+        Assert.NotNull(thunk);
+        Scenes.ui.SkipCutscene();
+        Frames(1);
+        Assert.Equal(6, EngineDriver.activeScene);
+        Assert.True(off.activeSelf);
+        Assert.False(thunk);   // went with the world's SoundManager
+    }
+
+    [Fact]
+    public void F2_UnknownSoundAndSfxSetting()
+    {
+        Scenes.Build(0);
+        Frames(2);
+        Scenes.ui.eventSystem.SetSelectedGameObject(Scenes.ui.sfxToggle);
+        Scenes.ui.ToggleSFXEnabled();
+        Scenes.ui.EndSplashScreen();
+        Frames(60);
+        Scenes.ui.HideTitleCard();
+        Assert.Equal(0, Playing("TapToStart").volume);
+        Frames(60);
+        Assert.Null(Playing("Ambience"));   // the random stream holds while effects are off
+        Assert.Null(SoundManager.PlaySound("Nope"));
+    }
 }
