@@ -18,6 +18,7 @@ public abstract class GameTest : IDisposable
         Node.EndLevel();
         Boundary.EndLevel();
         FeatureFlags.DEBUG = false;
+        UnityEngine.Random.InitState(1);
     }
 
     public void Dispose()
