@@ -272,10 +272,10 @@ public static class Scenes
             // Level bubbles (locked, open, done), then the world's other buttons.
             for (int j = 0; j < 2 * levels[w] + 2; j++)
             {
-                GameObject bubble = Make("Button" + j, buttons.transform, true, true);
+                GameObject bubble = Make((j < levels[w] ? "Level " : "WorldButton ") + (j + 1), buttons.transform, true, true);
                 for (int k = 0; k < (j < levels[w] ? 3 : 2); k++)
                 {
-                    GameObject state = Make("State" + k, bubble.transform, true, true);
+                    GameObject state = Make(new[] { "Locked", "Open", "Done" }[k], bubble.transform, true, true);
                     state.AddComponent<CanvasGroup>();
                     state.AddComponent<Button>();
                 }
