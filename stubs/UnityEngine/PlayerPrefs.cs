@@ -6,7 +6,7 @@ using System.Text.Json;
 
 namespace UnityEngine {
 	public sealed class PlayerPrefs {
-		// Each value is stored with its type letter ("i:", "f:", "s:"); a key read as another type gives the default.
+		// Each value is stored with its type letter ("i:", "s:"); a key read as another type gives the default.
 		static Dictionary<string, string> prefs;
 		static string FilePath => Path.Combine(Application.persistentDataPath, "playerprefs.json");
 		static Dictionary<string, string> Prefs => prefs ??= File.Exists(FilePath) ? JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(FilePath)) : new Dictionary<string, string>();
@@ -17,11 +17,8 @@ namespace UnityEngine {
 		public static bool HasKey(string key) => Prefs.ContainsKey(key);
 		public static void DeleteKey(string key) { Prefs.Remove(key); Save(); }
 		public static void SetInt(string key, int value) { Set(key, 'i', value.ToString(CultureInfo.InvariantCulture)); }
-		public static void SetFloat(string key, float value) { Set(key, 'f', value.ToString(CultureInfo.InvariantCulture)); }
 		public static void SetString(string key, string value) { Set(key, 's', value); }
 		public static int GetInt(string key, int defaultValue = 0) { string v = Get(key, 'i'); return v == null ? defaultValue : int.Parse(v, CultureInfo.InvariantCulture); }
-		public static float GetFloat(string key, float defaultValue = 0) { string v = Get(key, 'f'); return v == null ? defaultValue : float.Parse(v, CultureInfo.InvariantCulture); }
-		public static string GetString(string key, string defaultValue = "") => Get(key, 's') ?? defaultValue;
 		public static void Save() {
 			Directory.CreateDirectory(Application.persistentDataPath);
 			File.WriteAllText(FilePath, JsonSerializer.Serialize(Prefs));
