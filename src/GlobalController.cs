@@ -340,6 +340,19 @@ public class GlobalController : MonoBehaviour
 
     public static void ShowReviewPrompt()
     {
+        if (!FeatureFlags.REVIEW_REQUEST || gotReview)
+        {
+            return;
+        }
+
+        if (reviewCounter >= (requestedReview ? LEVELS_PER_REVIEW_REQUEST : FIRST_REVIEW_REQUEST_LEVEL))
+        {
+            requestedReview = true;
+            StorageController.PlayerPrefsSetBool(REQUESTED_REVIEW_KEY, requestedReview);
+            reviewCounter = 0;
+            PlayerPrefs.SetInt(REVIEW_COUNTER_KEY, reviewCounter);
+            uiController.ShowReviewPrompt();
+        }
     }
 
     public static void GotReview()
@@ -374,6 +387,7 @@ public class GlobalController : MonoBehaviour
         performanceMode = StorageController.PlayerPrefsGetBool(PERFORMANCE_MODE_KEY, DEFAULT_PERFORMANCE_MODE);
         performanceModeManual = StorageController.PlayerPrefsGetBool(PERFORMANCE_MODE_MANUAL_KEY, DEFAULT_PERFORMANCE_MODE_MANUAL);
         skipCutscenes = StorageController.PlayerPrefsGetBool(SKIP_CUTSCENES_KEY, DEFAULT_SKIP_CUTSCENES);
+        requestedReview = StorageController.PlayerPrefsGetBool(REQUESTED_REVIEW_KEY, DEFAULT_REQUESTED_REVIEW);
         gotReview = StorageController.PlayerPrefsGetBool(GOT_REVIEW_KEY, DEFAULT_GOT_REVIEW);
         reviewCounter = PlayerPrefs.GetInt(REVIEW_COUNTER_KEY, DEFAULT_REVIEW_COUNTER);
         LevelInfo maxLevelInfo = GetLevelInfo(maxLevel);

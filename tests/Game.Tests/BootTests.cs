@@ -36,10 +36,12 @@ public class BootTests : GameTest
     {
         PlayerPrefs.SetInt(GlobalController.LEVEL_KEY, 8);
         PlayerPrefs.SetInt("MusicEnabled", 0);
+        PlayerPrefs.SetInt("RequestedReview", 1);
         Scenes.Build(0);
         Frames(2);
         Assert.Equal(8, GlobalController.currentLevel);
         Assert.False(GlobalController.musicEnabled);
+        Assert.True(GlobalController.requestedReview);
         Assert.True(Shown(Scenes.ui.tapToStart));
         Assert.Equal("Tap to Start", Scenes.ui.tapToStartTexts[0].text);
         Assert.Equal("Settings", Scenes.ui.settingsTexts[0].text);
