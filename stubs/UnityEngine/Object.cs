@@ -102,7 +102,8 @@ namespace UnityEngine
         public T GetComponentInChildren<T>(bool includeInactive) { return Engine.Find<T>(this, includeInactive, false, false).Item1; }
         public T GetComponentInParent<T>() { return Engine.Find<T>(this, false, false, true).Item1; }
         public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
-        public T[] GetComponentsInChildren<T>(bool includeInactive) { return Engine.Find<T>(this, includeInactive, false, false).Item2.ToArray(); }
+        // The object it is called on is always searched; an inactive one has no active children to add.
+        public T[] GetComponentsInChildren<T>(bool includeInactive) { return Engine.Find<T>(this, includeInactive, !includeInactive && !activeInHierarchy, false).Item2.ToArray(); }
     }
 
     public class Component : Object

@@ -277,6 +277,30 @@ public class LightTests : GameTest
     }
 
     [Fact]
+    public void E3_GhostMonolithHandsItsPathToTheNewVariant()
+    {
+        WssLight[] lamps = { Lamp(Vector3.zero, 10) };
+        Renderer[] walls = { Wall(5, 2, 2) };
+        Node p = Scenes.Tile(0, 3), q = Scenes.Tile(0, 5);
+        GhostMonolith ghost = Scenes.Make("Monolith").AddComponent<GhostMonolith>();
+        ghost.transform.position = new Vector3(0, 0, 4);
+        Node[] variants = { Scenes.Tile(0, 4), Scenes.Tile(0, 4) };
+        variants[1].gameObject.SetActive(false);
+        foreach (Node v in variants) v.transform.SetParent(ghost.transform);
+        ghost.wssLights = lamps;
+        ghost.blockingRends = walls;
+        ghost.radius = 0.7f;
+        Scenes.Activate(ghost);
+        Frames(1);
+        p.SetNextNode(variants[0]);
+        variants[0].SetNextNode(q);
+        walls[0].transform.position = new Vector3(0, 0, 2);
+        Frames(2);
+        Assert.Same(variants[1], p.GetNextNode());
+        Assert.Same(q, variants[1].GetNextNode());
+    }
+
+    [Fact]
     public void E3_PortalMonolithSwitchesWhenPlayerPassesBehindBlocker()
     {
         BootToLevel();
