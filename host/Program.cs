@@ -92,7 +92,7 @@ public static class Program
         return !outer || Visible(outer);
     }
 
-    // What the screen would show: the scene, the visible groups with their texts, the player's node.
+    // What the screen would show: the scene, the visible groups with their texts, the debug text, the player's node.
     public static string Screen()
     {
         List<string> groups = new List<string>();
@@ -103,6 +103,10 @@ public static class Program
                 .Where(t => t.text != "" && t.GetComponentInParent<CanvasGroup>() == group).Select(t => "\"" + t.text + "\"");
             groups.Add(string.Join(" ", new[] { group.name }.Concat(texts)));
         }
+        // The debug text on the overlay canvas, a quoted text a line.
+        Text debug = Scenes.ui ? Scenes.ui.debugText : null;
+        if (debug && debug.text != "")
+            groups.Add(string.Join(" ", new[] { debug.name }.Concat(debug.text.Split('\n', StringSplitOptions.RemoveEmptyEntries).Select(t => "\"" + t + "\""))));
         Node node = Player.GetPlayer() ? Player.GetCurrentNode() : null;
         return "scene " + EngineDriver.activeScene + " | " + string.Join(", ", groups) + (node ? " | player on " + node.name : "");
     }
