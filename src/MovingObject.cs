@@ -87,9 +87,11 @@ public class MovingObject : Shaker, Triggerable {
             float sqrDist = Vector3.SqrMagnitude(myPos - targetPos);
             float travelled = travelDist;
             // Squared lengths are compared to avoid a square root each frame. If this frame's step
-            // would reach or pass the target, the platform snaps onto it instead.
-            if(travelDist*travelDist < sqrDist) {
-                myPos += Vector3.Normalize(targetPos - myPos)*travelDist;
+            // would reach, pass or land within Vector3 equality of the target, the platform snaps
+            // onto it instead.
+            Vector3 step = Vector3.Normalize(targetPos - myPos)*travelDist;
+            if(travelDist*travelDist < sqrDist && myPos + step != targetPos) {
+                myPos += step;
             } else {
                 myPos = targetPos;
                 objectToMove.transform.localPosition = myPos;

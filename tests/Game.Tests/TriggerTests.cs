@@ -285,6 +285,19 @@ public class TriggerTests : GameTest
     }
 
     [Fact]
+    public void MovingObject_ArrivesAfterTwoTiles()
+    {
+        Node end = Scenes.Tile(0, 0);
+        MovingObject platform = Platform(3, 0, new Vector3(1, 0, 0));
+        Triggerable p = Scenes.Activate(platform);
+        Node carried = platform.GetComponentInChildren<Node>();
+        Frames(1);
+        p.Trigger(null);
+        Frames(60);
+        Assert.Equal(new[] { end }, carried.GetNeighbors());
+    }
+
+    [Fact]
     public void RotatingObject_TurnBackAndRelink()
     {
         Node east = Scenes.Tile(2, 0), north = Scenes.Tile(0, 2);
