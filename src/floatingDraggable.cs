@@ -87,8 +87,8 @@ public class floatingDraggable : MonoBehaviour, Triggerable {
     private float snapBackTimer = 0f;
 
     /// <summary>
-    /// World positions captured once in Awake, so blockers that move later are still tested at
-    /// their old spots.
+    /// Positions relative to this object, captured once in Awake, so blockers that move later are
+    /// still tested at their old spots.
     /// </summary>
     private Vector3[] blockerPositions;
     private Vector3 currentMinPos;
@@ -120,7 +120,7 @@ public class floatingDraggable : MonoBehaviour, Triggerable {
         blockerPositions = new Vector3[blockers.Length];
 
         for (byte i = 0; i < blockers.Length; i++) {
-            blockerPositions[i] = blockers[i].transform.position;
+            blockerPositions[i] = blockers[i].transform.position - transform.position;
         }
 
         myPos = startLocation;

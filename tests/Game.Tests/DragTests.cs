@@ -136,7 +136,9 @@ public class DragTests : GameTest
         floatingDraggable old = Draggable<floatingDraggable>(new Vector3(-2, 0, -3));
         old.moveIn = new Vector3(1, 0, 0);
         old.maxRelPos = new Vector3(3, 0, 0);
-        old.triggerOnDrag = old.blockers = new GameObject[0];
+        old.triggerOnDrag = new GameObject[0];
+        old.blockers = new[] { Scenes.Make("OldBlocker", null, false, true) };
+        old.blockers[0].transform.position = new Vector3(0, 0, -3);
         old.scaleOnDrag = new[] { oldScaled.gameObject };
         Scenes.Activate(old);
         Frames(1);
@@ -149,6 +151,8 @@ public class DragTests : GameTest
         Drag(new Vector3(-2, 0, -3), new Vector3(-0.6f, 0, -3));
         Assert.Equal(1, PartPos(old).x - old.transform.position.x, 3);
         Assert.Equal(1, oldScaled.total, 3);
+        Drag(new Vector3(-1, 0, -3), new Vector3(1, 0, -3));
+        Assert.Equal(2, PartPos(old).x - old.transform.position.x, 3);
     }
 
     // Three parts along x that slide along z: the first one to one, the second the other way, the
