@@ -191,12 +191,12 @@ public class Draggable : Shaker, Triggerable {
                     shouldBeLeaning = true;
                     // The lean axis is the direction to the blocking node turned 90 degrees about
                     // up. Blocked at +x, the axis becomes (0,0,-1), and with diff.x at 0.4 the
-                    // angle is min(5 * -0.4, 12), or -2 degrees. The Min caps only positive
-                    // angles.
+                    // angle is min(5 * 0.4, 12), or 2 degrees, so the block tips toward the
+                    // blocker. The Min caps only positive angles.
                     Vector3 leanVector = leaningOn.GetPosition() - myNode.GetPosition();
                     leanVector = Quaternion.AngleAxis(90, Vector3.up) * leanVector;
                     float angle = Mathf.Min(
-                        ANGLE_LEAN_PER_SPACE * (diff.x * leanVector.z + diff.z * leanVector.x),
+                        ANGLE_LEAN_PER_SPACE * (-diff.x * leanVector.z + diff.z * leanVector.x),
                         MAX_LEAN_ANGLE
                     );
                     objectToMove.transform.rotation = Quaternion.AngleAxis(angle, leanVector);

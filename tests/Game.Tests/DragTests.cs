@@ -121,6 +121,23 @@ public class DragTests : GameTest
     }
 
     [Fact]
+    public void C1_OldBlockLeansTowardItsBlockerAlongX()
+    {
+        Level(-1, -1);
+        Draggable old = Draggable<Draggable>(new Vector3(-1, 0, -1));
+        old.allowedNodes = new List<Node>();
+        old.triggerOnDrag = new GameObject[0];
+        Scenes.Activate(old);
+        Frames(1);
+        foreach (float x in new[] { -1, -0.9f, -0.3f })
+        {
+            EngineDriver.SetMouse(Pixel(new Vector3(x, 0, -1)), true);
+            Frames(1);
+        }
+        Assert.True((old.transform.GetChild(0).rotation * Vector3.up).x > 0.05f);
+    }
+
+    [Fact]
     public void C2_SlideAlongAnAxis()
     {
         Level(0);
