@@ -188,12 +188,13 @@ public class RealDraggableRotate : RealDraggable {
                     RotateObject(angleDifference * 180 / Mathf.PI);
 
                 // Unlike angleDifference, this is the raw cursor angle change in radians per
-                // second, without the straight-drag mode or its sign. The ±180 wrap below compares
-                // it as if it were degrees.
-                velocity = (initialRotation - lastRotation) / Time.deltaTime;
-                if (Mathf.Abs(velocity) > 180f) {
-                    velocity -= 360f * Mathf.Sign(velocity); 
+                // second, without the straight-drag mode or its sign. The change is wrapped across
+                // the ±π seam before it is divided by the frame time.
+                velocity = initialRotation - lastRotation;
+                if (Mathf.Abs(velocity) > Mathf.PI) {
+                    velocity -= 2 * Mathf.PI * Mathf.Sign(velocity);
                 }
+                velocity /= Time.deltaTime;
                 sliding = true;
                 lastRotation = initialRotation;
             }

@@ -235,14 +235,22 @@ public class DragTests : GameTest
         Assert.Equal(-1, group.transform.GetChild(1).localPosition.z, 3);
     }
 
-    [Fact]
-    public void C4_Turn()
+    // The started level with a 3 x 3 turnable at (-1.5, 2.5) that snaps to angleToLock.
+    static RealDraggableRotate Turnable(byte angleToLock)
     {
         Level(0);
         RealDraggableRotate turn = Draggable<RealDraggableRotate>(new Vector3(-1.5f, 0, 2.5f));
         turn.transform.GetChild(0).localScale = new Vector3(3, 1, 3);
         turn.objectsToScale = turn.objectsToRotateOpposite = new GameObject[0];
+        turn.angleToLock = angleToLock;
         Setup(turn);
+        return turn;
+    }
+
+    [Fact]
+    public void C4_Turn()
+    {
+        RealDraggableRotate turn = Turnable(90);
         GameObject wheel = Scenes.Make("Wheel");
         wheel.AddComponent<Rigidbody>();
         ExampleWheelController spin = wheel.AddComponent<ExampleWheelController>();
@@ -266,6 +274,24 @@ public class DragTests : GameTest
         Assert.Equal(270, turn.transform.GetChild(0).eulerAngles.y, 3);
         Assert.Equal(0.1f, (float)spin.motionVectorRenderer.material.properties["_MotionAmount"], 3);
         Assert.NotEqual(Quaternion.identity, wheel.transform.rotation);
+    }
+
+    [Fact]
+    public void C4_FlickAcrossTheSeamCoastsAFewDegrees()
+    {
+        RealDraggableRotate turn = Turnable(45);
+        Frames(1);
+        // Clockwise seen from above, across the pivot's +x side (where the cursor angle wraps),
+        // released the frame after.
+        foreach (float d in new float[] { -24, -16, -8, 2 })
+        {
+            float a = d * Mathf.Deg2Rad;
+            EngineDriver.SetMouse(Pixel(turn.transform.position + new Vector3(Mathf.Cos(a), 0, Mathf.Sin(a))), true);
+            Frames(1);
+        }
+        EngineDriver.SetMouse(Vector3.zero, false);
+        Frames(60);
+        Assert.Equal(315, turn.transform.GetChild(0).eulerAngles.y, 3);
     }
 
     [Fact]
