@@ -238,6 +238,7 @@ public class FXMachine : MonoBehaviour
     public static void StartLevel(string[] disabledNames)
     {
         _instance.fadeInTimer = _instance.fadeInTime;
+        _instance.currentFadeTime = _instance.fadeInTime;
         _instance.fadingIn = true;
         _instance.soundEnded = false;
 

@@ -202,6 +202,7 @@ public class SoundTests : GameTest
         Assert.InRange(wind.volume, 0.4f, 0.6f);
         Frames(32);
         Assert.Equal(3, EngineDriver.activeScene);
+        Assert.Equal(0, Playing("Wind").volume);   // fading in from silence
         Frames(60);
         Assert.Equal(1, Playing("Wind").volume);   // back for the next level of the world
     }
