@@ -36,6 +36,9 @@ public class ContinuingSound : MonoBehaviour, Triggerable, Scalable
 	void OnDisable() {
 		if (isPlaying) {
 			ToggleSound();
+			// Update, which carries out the fade-out, does not run on a disabled object
+			easeTimer = 0;
+			SoundManager.ReturnAudioSource(duringSource);
 		}
 	}
 	

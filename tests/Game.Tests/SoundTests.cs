@@ -207,7 +207,8 @@ public class SoundTests : GameTest
         Assert.Equal(1, Playing("Wind").volume);   // back for the next level of the world
     }
 
-    // Triggered on, the loop eases in; triggered off, it eases out, then stops and goes back to the pool.
+    // Triggered on, the loop eases in; triggered off, it eases out, then stops and goes back to the
+    // pool; switched off, it goes back at once.
     [Fact]
     public void F4_ContinuingSoundFadesOutAndStops()
     {
@@ -228,6 +229,12 @@ public class SoundTests : GameTest
         Frames(15);
         Assert.InRange(loop.volume, 0.4f, 0.6f);
         Frames(16);
+        Assert.False(loop.isPlaying);
+        Assert.Same(loop, SoundManager.GetBlankAudioSource());
+        // Switched off while playing, it stops at once: Update no longer runs to fade it.
+        ((Triggerable)hum).Trigger(null);
+        loop = Playing("ButtonPress");
+        hum.gameObject.SetActive(false);
         Assert.False(loop.isPlaying);
         Assert.Same(loop, SoundManager.GetBlankAudioSource());
     }
