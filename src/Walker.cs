@@ -394,7 +394,7 @@ public class Walker : MonoBehaviour, NodeOccupier {
         } else {
             // In the first half of a segment: hand over to the target now, keeping the world
             // position by re-expressing the offset against it.
-            if (currentNode == previousNode) {
+            if (currentNode == previousNode && targetNode) {
                 currentNode.SetOccupiedBy(null);
                 targetNode.SetOccupiedBy(gameObject);
                 ((Triggerable)currentNode).Untrigger(gameObject);
@@ -412,7 +412,8 @@ public class Walker : MonoBehaviour, NodeOccupier {
                 currentNodeTriggered = false;
                 currentNodePreviousYRot = currentNode.transform.rotation.eulerAngles.y;
             } else {
-                // Between nodes that are neither case: Update looks the node up again by position.
+                // Between nodes that are neither case, or standing with no target: Update looks the
+                // node up again by position.
                 currentNode = null;
             }
             return null;

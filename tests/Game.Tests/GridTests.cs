@@ -259,6 +259,8 @@ public class GridTests : GameTest
         Node lone = Scenes.Tile(-2, 2);
         Walker ghost = MakeWalker(lone, new Vector2(1, 0));
         ghost.disappearWithNode = true;
+        Node pen = Scenes.Tile(-3, 0), gate = Scenes.Tile(-4, 0);
+        MakeWalker(pen, new Vector2(1, 0)).disallowedNodes.Add(gate);
         Frames(10);
         // Past the midpoint its tile goes: it falls back to the tile it came from and holds it.
         right[1].gameObject.SetActive(false);
@@ -269,6 +271,10 @@ public class GridTests : GameTest
         Assert.False(ghost.gameObject.activeSelf);
         lone.gameObject.SetActive(true);
         Assert.True(ghost.gameObject.activeSelf);
+
+        // A walker that never moved (nowhere to go) has no target: its tile still drops its links.
+        pen.gameObject.SetActive(false);
+        Assert.Empty(gate.GetNeighbors());
     }
 
     [Fact]
