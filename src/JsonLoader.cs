@@ -189,7 +189,7 @@ public class JsonLoader : MonoBehaviour {
         public string orderId;
         public string packageName;
         public string productId;
-        public int purchaseTime;
+        public long purchaseTime;
         public byte purchaseState;
         public string purchaseToken;
     }

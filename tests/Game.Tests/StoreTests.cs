@@ -7,7 +7,7 @@ using Xunit;
 [Collection("Game")]
 public class StoreTests : GameTest
 {
-    const string GoogleReceipt = "{\"Store\":\"GooglePlay\",\"TransactionID\":\"GPA.1\",\"Payload\":{\"signature\":\"sig\",\"json\":{\"orderId\":\"GPA.1\",\"productId\":\"full_game\",\"purchaseTime\":1500000,\"purchaseState\":0,\"autoRenewing\":false}}}";
+    const string GoogleReceipt = "{\"Store\":\"GooglePlay\",\"TransactionID\":\"GPA.1\",\"Payload\":{\"signature\":\"sig\",\"json\":{\"orderId\":\"GPA.1\",\"productId\":\"full_game\",\"purchaseTime\":1545229112734,\"purchaseState\":0,\"autoRenewing\":false}}}";
 
     [Fact]
     public void H1_StorageBackends()
@@ -102,7 +102,7 @@ public class StoreTests : GameTest
         JsonLoader.GoogleAppReceipt google = JsonLoader.ParseGoogleAppReceipt(GoogleReceipt);
         Assert.Equal("sig", google.Payload.signature);
         Assert.Equal("full_game", google.Payload.json.productId);
-        Assert.Equal(1500000, google.Payload.json.purchaseTime);
+        Assert.Equal(1545229112734, google.Payload.json.purchaseTime);
         Assert.Null(google.Payload.json.purchaseToken);
     }
 
