@@ -101,8 +101,9 @@ public class BreathManager : MonoBehaviour {
         // fade out
         if (fadingOutAudioSource) {
             // The rate uses the incoming sound's targetVolume, so an outgoing source that is
-            // louder than that takes longer than currentTotalFadeTime to reach zero.
-            fadingOutAudioSource.volume = fadingOutAudioSource.volume - Time.deltaTime * targetVolume / currentTotalFadeTime;
+            // louder than that takes longer than currentTotalFadeTime to reach zero; with no
+            // incoming sound (targetVolume 0) it fades as from full volume.
+            fadingOutAudioSource.volume = fadingOutAudioSource.volume - Time.deltaTime * (targetVolume > 0f ? targetVolume : 1f) / currentTotalFadeTime;
             if (fadingOutAudioSource.volume <= 0f) {
                 fadingOutAudioSource.volume = 0f;
                 SoundManager.ReturnAudioSource(fadingOutAudioSource);

@@ -198,13 +198,30 @@ public class SoundTests : GameTest
         Frames(60);
         Assert.False(breath.isPlaying);   // faded out (5 s a volume) once it stands, back in the pool
         GameController.EndLevel();
+        FXMachine.SoundStream stream = EngineDriver.FindAll<FXMachine>()[0].soundDict["Wind"];
+        stream.minVolume = stream.maxVolume = 0.5f;
         Frames(30);
         Assert.InRange(wind.volume, 0.4f, 0.6f);
         Frames(32);
         Assert.Equal(3, EngineDriver.activeScene);
         Assert.Equal(0, Playing("Wind").volume);   // fading in from silence
         Frames(60);
-        Assert.Equal(1, Playing("Wind").volume);   // back for the next level of the world
+        Assert.Equal(0.5f, Playing("Wind").volume);   // back for the next level, at its new volume
+    }
+
+    // With no idle sound to be had, the breath still fades out within fadeOutTime and goes back.
+    [Fact]
+    public void F4_BreathFadesOutWithNoIdleSound()
+    {
+        BootToLevel();
+        BreathManager manager = EngineDriver.FindAll<BreathManager>()[0];
+        manager.idleSound = manager.recoverSound = "Nope";
+        Scenes.ui.HideTitleCard();
+        Click(TilePixel(0, 0));
+        Frames(3);
+        AudioSource breath = Playing("Breath");
+        Frames(90);
+        Assert.False(breath.isPlaying);
     }
 
     // Triggered on, the loop eases in; triggered off, it eases out, then stops and goes back to the
