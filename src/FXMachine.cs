@@ -312,6 +312,7 @@ public class FXMachine : MonoBehaviour
             }
             // The faded loops go back with SoundManager.EndLevel; StartLevel starts them afresh
             _instance.audioSources.Clear();
+            _instance.volumes.Clear();
             _instance.loopingSourcesDict.Clear();
         }
     }
