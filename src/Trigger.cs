@@ -93,7 +93,7 @@ public class Trigger : MonoBehaviour, Triggerable {
 			triggeredOnce = true;
 			
 			for(int i = 0; i < triggerables.Count; i++) {
-				triggerables[i].Trigger(triggeredBy);
+				if(triggerables[i] != null) triggerables[i].Trigger(triggeredBy);
 			}
 			
 			if(triggerLevelEnd && triggeredBy == Player.GetPlayer().gameObject) {
@@ -183,7 +183,7 @@ public class Trigger : MonoBehaviour, Triggerable {
 				untriggeredOnce = true;
 				
 				for(byte i = 0; i < triggerables.Count; i++) {
-					triggerables[i].Untrigger(triggeredBy);
+					if(triggerables[i] != null) triggerables[i].Untrigger(triggeredBy);
 				}
 				if(playerPauseTime > 0){
 					GameController.DisablePlayer(playerPauseTime);

@@ -127,6 +127,19 @@ public class TriggerTests : GameTest
     }
 
     [Fact]
+    public void Trigger_SkipsObjectWithoutTriggerable()
+    {
+        Probe p = NewProbe();
+        Trigger trigger = NewTrigger(new GameObject("NotTriggerable"), p.gameObject);
+        trigger.untrigger = true;
+        Triggerable t = Scenes.Activate(trigger);
+        Frames(1);
+        t.Trigger(p.gameObject);
+        t.Untrigger(p.gameObject);
+        Assert.Equal(new[] { 1, 1 }, new[] { p.on, p.off });
+    }
+
+    [Fact]
     public void Trigger_PlayerPauseAndLevelEnd()
     {
         StartLevel();
