@@ -113,8 +113,9 @@ public class Trigger : MonoBehaviour, Triggerable {
 	}
 
 	void Triggerable.Trigger(GameObject triggeredBy) {
-		// Calls arriving while a delay or repeat is pending are dropped, not queued.
-		if(timer > 0) return;
+		// Calls arriving while a delay is pending are dropped, not queued; a running repeat takes
+		// the press that toggles it off.
+		if(timer > 0 && !(repeatableIsTriggered && CanTrigger())) return;
 		
 		timer = delay;
 		
@@ -151,6 +152,8 @@ public class Trigger : MonoBehaviour, Triggerable {
 				
 				if(repeatableIsTriggered) {
 					DoTrigger(triggeredBy);
+				} else {
+					timer = 0;
 				}
 			}
 

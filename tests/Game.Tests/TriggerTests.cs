@@ -92,8 +92,10 @@ public class TriggerTests : GameTest
         Assert.Equal(1, q.on);
         Frames(45);
         Assert.Equal(2, q.on);
-        r.Trigger(q.gameObject);   // dropped while the repeat runs
-        Frames(30);
+        r.Trigger(q.gameObject);   // toggles the running repeat off
+        Frames(40);
+        Assert.Equal(2, q.on);
+        r.Trigger(q.gameObject);
         Assert.Equal(3, q.on);
         repeat.gameObject.SetActive(false);
         repeat.gameObject.SetActive(true);
