@@ -108,9 +108,9 @@ public class Walker : MonoBehaviour, NodeOccupier {
         }
 
         // NodeRemoved clears currentNode when the walker was between two other nodes. The node is
-        // then found again from the world position, searching layer 0 only.
+        // then found again from the world position, in the walker's own layer.
         if (!currentNode) {
-            currentNode = Node.GetNodeAt(transform.position, 0);
+            currentNode = Node.GetNodeAt(transform.position, layer);
             if (!currentNode) {
                 Debug.LogError("Walker " + gameObject + " doesn't have a current node!");
                 return;

@@ -278,6 +278,31 @@ public class GridTests : GameTest
     }
 
     [Fact]
+    public void B3_GhostWalkerRefindsItsLayer()
+    {
+        Level();
+        Scenes.Tile(-2, 2);
+        Node[] ghostTiles = new Node[2];
+        for (int i = 0; i < 2; i++)
+        {
+            GameObject go = Scenes.Make("GhostTile");
+            go.transform.position = new Vector3(-2, 0, 2);
+            Scenes.Make("Center", go.transform, false, true);
+            ghostTiles[i] = go.AddComponent<Node>();
+            ghostTiles[i].layer = 1;
+        }
+        Scenes.Activate(ghostTiles[0]);
+        Walker walker = MakeWalker(ghostTiles[0], new Vector2(1, 0));
+        walker.layer = 1;
+        Frames(2);
+        // Its ghost tile is swapped for another at the same place: it stands on that one.
+        ghostTiles[0].gameObject.SetActive(false);
+        Scenes.Activate(ghostTiles[1]);
+        Frames(1);
+        Assert.Equal(ghostTiles[1], walker.GetNode());
+    }
+
+    [Fact]
     public void B4_Phantom()
     {
         Node[] right = null;
