@@ -396,9 +396,9 @@ public class Player : MonoBehaviour, NodeOccupier
             previousNode.SetOccupiedBy(gameObject);
             targetNode = previousNode;
             relativePositionFromCurrentNode = currentNode.GetPosition() + relativePositionFromCurrentNode - targetNode.GetPosition();
-            // Called before currentNode changes, while targetNode still is previousNode; order
-            // matters for the terrain swap.
-            HandleNodeTerrainChange();
+            // Called before currentNode changes: from the removed node's terrain to that of
+            // previousNode, which targetNode now is.
+            HandleNodeTerrainChange(currentNode, targetNode);
             currentNode = targetNode;
             currentNodeTriggered = false;
             currentNodePreviousYRot = targetNode.transform.rotation.eulerAngles.y;
