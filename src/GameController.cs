@@ -216,10 +216,10 @@ public class GameController : MonoBehaviour
             }
         }
 
-        // Set once the end timer runs out; LoadNextScene then runs on every later frame while this
-        // stays true.
+        // Set once the end timer runs out; LoadNextScene then runs once.
         if (showingLoadingTip)
         {
+            showingLoadingTip = false;
             LoadNextScene();
         }
 
