@@ -181,6 +181,7 @@ public class LevelSelectSwiper : MonoBehaviour {
         settling = mouseDown;
         speed = 0f;
         distanceDragged = 0f;
+        ratio = 0f;
         LevelSelectManager.SetCurrentWorld((byte) w);
         // Rests quad1 at the same depth Update gives it at ratio 0.
         quad1.transform.position = new Vector3(quad1.transform.position.x, quad1.transform.position.y, quad2.transform.position.z - Mathf.Tan(20f * Mathf.Deg2Rad) * camOrthographicSize);

@@ -143,6 +143,7 @@ public class MenuTests : GameTest
         Assert.Equal(uiController.LEVEL_SELECT_IDX, EngineDriver.activeScene);
         LevelSelectManager select = EngineDriver.FindAll<LevelSelectManager>()[0];
         LevelSelectSwiper swiper = EngineDriver.FindAll<LevelSelectSwiper>()[0];
+        float rest = swiper.quad1.transform.position.z;
         Text[] titles = select.canvases[1].GetComponentsInChildren<Text>(true);
         Assert.Equal(("World 1", "Chapter 1"), (titles[0].text, titles[1].text));
         Assert.Same(select.canvases[2].transform, select.lockedWorldCanvasGroup.transform.parent);
@@ -170,6 +171,7 @@ public class MenuTests : GameTest
         swiper.MoveToPreviousWorld();
         Frames(30);
         Assert.Equal(1, LevelSelectManager.GetCurrentWorld());
+        Assert.Equal(rest, swiper.quad1.transform.position.z, 4);   // back at its rest depth
 
         select.LoadLevel(8);
         Frames(40);
