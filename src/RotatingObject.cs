@@ -62,12 +62,15 @@ public class RotatingObject : MonoBehaviour, Triggerable {
         // current play-through ends.
         if (duringSource && !duringSource.isPlaying) {
             SoundManager.ReturnAudioSource(duringSource);
+            duringSource = null;
         }
     }
 
     void DoStartSounds() {
         SoundManager.PlaySound(startSound);
 
+        // A trigger during a turn hands back the source still looping from the last one.
+        SoundManager.ReturnAudioSource(duringSource);
         duringSource = SoundManager.GetAudioSource(duringSound);
         if (duringSource) {
             duringSource.loop = true;

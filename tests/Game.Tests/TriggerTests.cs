@@ -337,6 +337,29 @@ public class TriggerTests : GameTest
         Assert.Equal(new[] { east }, arm.GetNeighbors());
     }
 
+    [Fact]
+    public void RotatingObject_RetriggeredHandsItsSoundBackOnce()
+    {
+        SoundManager sound = Make<SoundManager>("SoundManager");
+        sound.sounds = new[] { new SoundManager.Sound { name = "Step", clip = Scenes.Clip("Step") } };
+        Scenes.Activate(sound);
+        RotatingObject rotator = Make<RotatingObject>("Rotator");
+        Scenes.Make("Arm", rotator.transform, false, true);
+        rotator.speed = 90;
+        rotator.duringSound = "Step";
+        Triggerable r = Scenes.Activate(rotator);
+        Frames(1);
+        r.Trigger(null);
+        Frames(15);
+        r.Trigger(null);   // again while it turns
+        Frames(90);
+        Assert.Equal(0, Playing("Step"));
+        // A source taken from the pool now stays with its taker.
+        AudioSource held = SoundManager.GetAudioSource("Step");
+        Frames(1);
+        Assert.NotSame(held, SoundManager.GetAudioSource("Step"));
+    }
+
     static TriggeredObject Triggered(TriggeredObject.triggerBehavior behavior, params GameObject[] others)
     {
         TriggeredObject t = Make<TriggeredObject>("Triggered");
