@@ -257,6 +257,7 @@ public class Draggable : Shaker, Triggerable {
         // it has finished playing.
         if(duringSource && !duringSource.isPlaying) {
             SoundManager.ReturnAudioSource(duringSource);
+            duringSource = null;
         }
     }
 

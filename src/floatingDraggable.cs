@@ -275,6 +275,7 @@ public class floatingDraggable : MonoBehaviour, Triggerable {
         // After OnMouseUp clears loop, the source is handed back once it finishes playing.
         if (duringSource && !duringSource.isPlaying) {
             SoundManager.ReturnAudioSource(duringSource);
+            duringSource = null;
         }
     }
 

@@ -315,4 +315,32 @@ public class DragTests : GameTest
         Frames(10);
         Assert.True(material.GetColor("_Color") == new Color(1, 0, 0));
     }
+
+    // During-sound hand-back and snap-back.
+    [Fact]
+    public void C1_C2_DuringSoundsGoBackToThePoolOnce()
+    {
+        Level(2, -2, -1);
+        Draggable old = Draggable<Draggable>(new Vector3(2, 0, -2));
+        old.allowedNodes = new List<Node>();
+        old.triggerOnDrag = new GameObject[0];
+        old.duringSound = "OpenMenu";
+        Scenes.Activate(old);
+        floatingDraggable slider = Draggable<floatingDraggable>(new Vector3(-2, 0, 2));
+        slider.moveIn = new Vector3(1, 0, 0);
+        slider.maxRelPos = new Vector3(2, 0, 0);
+        slider.triggerOnDrag = slider.blockers = new GameObject[0];
+        slider.duringSound = "CloseMenu";
+        Scenes.Activate(slider);
+        Frames(1);
+        Drag(new Vector3(2, 0, -2), new Vector3(2, 0, -1));
+        Drag(new Vector3(-2, 0, 2), new Vector3(-1, 0, 2));
+        Frames(40);
+        // Other users take both finished sources from the pool and hold them silent a frame.
+        List<AudioSource> done = new List<AudioSource>(System.Array.FindAll(EngineDriver.FindAll<AudioSource>(), s => s.clip && s.clip.name.EndsWith("Menu")));
+        Assert.Equal(2, done.Count);
+        for (int taken = 0; taken < 2;) if (done.Contains(SoundManager.GetBlankAudioSource())) taken++;
+        Frames(1);
+        for (int i = 0; i < 20; i++) Assert.DoesNotContain(SoundManager.GetBlankAudioSource(), done);
+    }
 }
