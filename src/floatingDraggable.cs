@@ -259,6 +259,7 @@ public class floatingDraggable : MonoBehaviour, Triggerable {
             // the motion eases out. It lands exactly on zero, not on startLocation, when the timer
             // runs out.
             if (snapBackTimer > 0) {
+                Vector3 t = myPos;
                 snapBackTimer -= Time.deltaTime;
                 if (snapBackTimer <= 0) {
                     myPos = Vector3.zero;
@@ -267,6 +268,15 @@ public class floatingDraggable : MonoBehaviour, Triggerable {
                     }
                 } else {
                     myPos = Vector3.Lerp(Vector3.zero, myPos, (snapBackTimer / snapBackTime));
+                }
+
+                // Each step of the slide is reported to the scalables, as the drag's are.
+                t = myPos - t;
+                amount = Vector3.Magnitude(t) * Mathf.Sign((t.x + .001f) * (t.y + .001f) * (t.z + .001f));
+                if (scalables != null) {
+                    for (byte i = 0; i < scalables.Count; i++) {
+                        scalables[i].Scale(amount, this.gameObject);
+                    }
                 }
             }
         }

@@ -343,4 +343,23 @@ public class DragTests : GameTest
         Frames(1);
         for (int i = 0; i < 20; i++) Assert.DoesNotContain(SoundManager.GetBlankAudioSource(), done);
     }
+
+    [Fact]
+    public void C2_SnapBackTellsItsScalables()
+    {
+        Level(0);
+        ScaleRecorder scaled = Scenes.Make("Scaled", null, false, true).AddComponent<ScaleRecorder>();
+        floatingDraggable old = Draggable<floatingDraggable>(new Vector3(-2, 0, -3));
+        old.moveIn = new Vector3(1, 0, 0);
+        old.maxRelPos = new Vector3(3, 0, 0);
+        old.triggerOnDrag = old.blockers = new GameObject[0];
+        old.scaleOnDrag = new[] { scaled.gameObject };
+        old.snapBackOnRelease = true;
+        Scenes.Activate(old);
+        Frames(1);
+        Drag(new Vector3(-2, 0, -3), new Vector3(-0.5f, 0, -3));
+        Frames(30);
+        Assert.Equal(0, PartPos(old).x - old.transform.position.x, 3);
+        Assert.Equal(0, scaled.total, 2);
+    }
 }
