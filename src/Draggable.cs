@@ -91,6 +91,8 @@ public class Draggable : Shaker, Triggerable {
                 }
 
                 SoundManager.PlaySound(grabSound);
+                // A source still playing out from the last drag is handed back first.
+                SoundManager.ReturnAudioSource(duringSource);
                 duringSource = SoundManager.GetAudioSource(duringSound);
                 if(duringSource) {
                     duringSource.loop = true;

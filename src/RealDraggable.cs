@@ -328,6 +328,8 @@ public class RealDraggable : Shaker, Triggerable {
 		SetAmbientShake (duringShakeRadius);
 
 		if (!preventSounds) {
+			// A source still fading out from the last drag is handed back first.
+			SoundManager.ReturnAudioSource (duringSource);
 			duringSource = SoundManager.GetAudioSource (duringSound);
 			if (duringSource) {
 				duringSource.loop = true;

@@ -159,6 +159,8 @@ public class floatingDraggable : MonoBehaviour, Triggerable {
                 }
 
                 SoundManager.PlaySound(grabSound);
+                // A source still playing out from the last drag is handed back first.
+                SoundManager.ReturnAudioSource(duringSource);
                 // GetAudioSource can return null, which the check below allows for.
                 duringSource = SoundManager.GetAudioSource(duringSound);
 
