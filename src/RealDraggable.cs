@@ -150,11 +150,11 @@ public class RealDraggable : Shaker, Triggerable {
 				}
 			} else if (pulse) {
 				// The timer grows about 1.57 per second and is used as radians, so one pulse takes
-				// about 4 seconds; subtracting 360 keeps the value small without jumping the sine
-				// much.
+				// about 4 seconds; subtracting one whole period keeps the value small without
+				// jumping the sine.
 				colorPulseTimer += Time.deltaTime * Mathf.PI / 2 * MAX_COLOR_PULSE_TIMER;
-				if (colorPulseTimer > 360) {
-					colorPulseTimer -= 360;
+				if (colorPulseTimer > 2 * Mathf.PI) {
+					colorPulseTimer -= 2 * Mathf.PI;
 				}
 				for (byte i = 0; i < renderedObjects.Length; i++) {
 					// Max(sin + 0.5, 0)/1.5 runs from 0 to 1, so the colour spends part of each
