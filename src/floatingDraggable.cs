@@ -292,6 +292,9 @@ public class floatingDraggable : MonoBehaviour, Triggerable {
     }
 
     void OnMouseDown() {
+        // The press position, compared on release to tell a click from a drag, so a refused grab
+        // is released as a click.
+        startLocation = myPos;
         // Refuses the grab when dragging is off, or when the player stands on one of this object's
         // nodes and canMoveWithPlayer is false.
         if (!isDraggable || (!canMoveWithPlayer && System.Array.IndexOf(nodes, Player.GetCurrentNode()) >= 0)) {
@@ -300,8 +303,6 @@ public class floatingDraggable : MonoBehaviour, Triggerable {
         dragging = true;
         // Input stays disabled for the whole hold and is enabled again in OnMouseUp.
         GameController.SetInputDisabled(true);
-        // The press position, compared on release to tell a click from a drag.
-        startLocation = myPos;
 
         Ray ray = Camera.main.ScreenPointToRay(Input.mousePosition);
         float d;
