@@ -39,6 +39,7 @@ public class ContinuingSound : MonoBehaviour, Triggerable, Scalable
 			// Update, which carries out the fade-out, does not run on a disabled object
 			easeTimer = 0;
 			SoundManager.ReturnAudioSource(duringSource);
+			duringSource = null;
 		}
 	}
 	
@@ -55,6 +56,7 @@ public class ContinuingSound : MonoBehaviour, Triggerable, Scalable
 					duringSource.loop = false;
 					duringSource.Stop();
 					SoundManager.ReturnAudioSource(duringSource);
+					duringSource = null;
 				}
 			}
 		}
@@ -72,12 +74,15 @@ public class ContinuingSound : MonoBehaviour, Triggerable, Scalable
 					duringSource.loop = false;
 					duringSource.Stop();
 					SoundManager.ReturnAudioSource(duringSource);
+					duringSource = null;
 				}
 			}
 
 			SoundManager.PlaySoundAt(endSound, Vector3.zero, spatialBlend, -1f, pitch, stereoPan);
 		} else {
 			SoundManager.PlaySoundAt(startSound, Vector3.zero, spatialBlend, -1f, pitch, stereoPan);
+			// A source still easing out from the last time is handed back first.
+			SoundManager.ReturnAudioSource(duringSource);
 			duringSource = SoundManager.GetAudioSource(duringSound, -1f, pitch, stereoPan);
 
 			if (duringSource) {

@@ -254,6 +254,13 @@ public class SoundTests : GameTest
         hum.gameObject.SetActive(false);
         Assert.False(loop.isPlaying);
         Assert.Same(loop, SoundManager.GetBlankAudioSource());
+        // Switched on again while it eases out, it hands the fading source back first.
+        hum.gameObject.SetActive(true);
+        ((Triggerable)hum).Trigger(null);
+        ((Triggerable)hum).Untrigger(null);
+        Frames(5);
+        ((Triggerable)hum).Trigger(null);
+        Assert.Single(EngineDriver.FindAll<AudioSource>(), s => s.isPlaying && s.clip.name == "ButtonPress");
     }
 
     // A sound the cutscene's thunk sets up waits for the title card to go; skipping loads the next
