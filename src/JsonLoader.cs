@@ -43,14 +43,14 @@ public class JsonLoader : MonoBehaviour {
         /// </summary>
         public void ConvertToDicts() {
             worldNameDict = new Dictionary<string, string>();
-            for (byte b = 0; b < worldName.Length; b++) {
+            for (int b = 0; b < worldName.Length; b++) {
                 worldNameDict.Add(worldName[b].language, worldName[b].value);
             }
 
             levelNameDicts = new Dictionary<string, string>[levelNames.Length];
-            for (byte i = 0; i < levelNames.Length; i++) {
+            for (int i = 0; i < levelNames.Length; i++) {
                 levelNameDicts[i] = new Dictionary<string, string>();
-                for (byte o = 0; o < levelNames[i].names.Length; o++) {
+                for (int o = 0; o < levelNames[i].names.Length; o++) {
                     levelNameDicts[i].Add(levelNames[i].names[o].language, levelNames[i].names[o].value);
                 }
             }
@@ -99,22 +99,22 @@ public class JsonLoader : MonoBehaviour {
         /// rebuilt, so calling this again replaces earlier results.
         /// </summary>
         public void ConvertToDicts() {
-            for (byte w = 0; w < levelData.Length; w++) {
+            for (int w = 0; w < levelData.Length; w++) {
                 levelData[w].ConvertToDicts();
             }
 
             loadingTipDicts = new Dictionary<string, string>[loadingTips.Length];
-            for (byte t = 0; t < loadingTips.Length; t++) {
+            for (int t = 0; t < loadingTips.Length; t++) {
                 loadingTipDicts[t] = new Dictionary<string, string>();
-                for (byte u = 0; u < loadingTips[t].tips.Length; u++) {
+                for (int u = 0; u < loadingTips[t].tips.Length; u++) {
                     loadingTipDicts[t].Add(loadingTips[t].tips[u].language, loadingTips[t].tips[u].value);
                 }
             }
 
             additionalTextDicts = new Dictionary<string, Dictionary<string, string>>();
-            for (byte v = 0; v < additionalText.Length; v++) {
+            for (int v = 0; v < additionalText.Length; v++) {
                 additionalTextDicts.Add(additionalText[v].key, new Dictionary<string, string>());
-                for (byte w = 0; w < additionalText[v].value.Length; w++) {
+                for (int w = 0; w < additionalText[v].value.Length; w++) {
                     additionalTextDicts[additionalText[v].key].Add(additionalText[v].value[w].language, additionalText[v].value[w].value);
                 }
             }
