@@ -36,7 +36,11 @@ public class Follow : MonoBehaviour {
 
 	// Use this for initialization
 	void Start () {
-        if (behaviour == followBehaviour.followRotation)
+        if (!objectToFollow)
+        {
+            // Nothing to seed while unset; Update ignores it too.
+        }
+        else if (behaviour == followBehaviour.followRotation)
         {
             prevPos = objectToFollow.transform.rotation.eulerAngles;
         }
