@@ -420,6 +420,7 @@ public class PortalMonolith : MonoBehaviour {
 				float blockerDistance = Vector3.Distance(lights[lightIndex].transform.position, blockingRends[blockerIndex].transform.position);
 				// Blockers farther from the light than the object cannot shade it.
 				if (blockerDistance > lightDist) {
+					blockerBlocks[blockerIndex] = false;
 					continue;
 				}
 

@@ -52,6 +52,14 @@ public class LightTests : GameTest
     }
 
     [Fact]
+    public void E1_BlockerBehindTheObjectFromTheNextLightDoesNotShade()
+    {
+        // The wall hides the point from the first lamp but lies past it from the second.
+        WssLight[] lamps = { Lamp(Vector3.zero, 10), Lamp(new Vector3(0, 0, 3.2f), 10) };
+        Assert.False(Shadow(new Vector3(0, 0, 4), lamps, Wall(0, 2, 2)));
+    }
+
+    [Fact]
     public void E1_BlockerGeometry()
     {
         WssLight[] lamps = { Lamp(Vector3.zero, 10) };
