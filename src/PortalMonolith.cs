@@ -341,13 +341,14 @@ public class PortalMonolith : MonoBehaviour {
 				if (ranges [rangeNum] [0] < inOut [i] [1] && inOut [i] [0] < ranges [rangeNum] [1]) {
 					inOut [i] [0] = Mathf.Min (inOut [i] [0], ranges [rangeNum] [0]);
 					inOut [i] [1] = Mathf.Max (inOut [i] [1], ranges [rangeNum] [1]);
-					if (inOut [i] [0] > 180) {
-						inOut [i] [0] -= 360;
-					}
-					if (inOut [i] [1] > 180) {
-						inOut [i] [1] -= 360;
-					}
 					combined = true;
+				}
+				// Shifted or not, merged or not, the stored range goes back into ±180.
+				if (inOut [i] [0] > 180) {
+					inOut [i] [0] -= 360;
+				}
+				if (inOut [i] [1] > 180) {
+					inOut [i] [1] -= 360;
 				}
 			}
 			if (!combined) {

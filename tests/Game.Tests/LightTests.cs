@@ -69,6 +69,8 @@ public class LightTests : GameTest
         Assert.False(Shadow(new Vector3(0, 0, 4), lamps, Wall(-0.5f, 2, 1)));
         Assert.True(Shadow(new Vector3(0, 0, 4), lamps, Wall(-0.5f, 2, 1.2f), Wall(0.5f, 2, 1.2f)));
         Assert.True(Shadow(new Vector3(0, 0, -4), lamps, Wall(0, -2, 2)));
+        // A wall behind the lamp, listed after two that together hide the point, leaves them hiding it.
+        Assert.True(Shadow(new Vector3(0, 0, 4), lamps, Wall(-0.5f, 2, 1.2f), Wall(0.5f, 2, 1.2f), Wall(-0.6f, -3, 0.4f)));
     }
 
     static LightCam Cam(WssLight lamp, sbyte index, Material mat, Transform caster)
