@@ -122,6 +122,7 @@ public class PortalMonolith : MonoBehaviour {
 			// so the first active frame only records them and is never counted as a crossing.
 			if (!blockerWasEnabled [index]) {
 				blockerWasEnabled [index] = true;
+				previousBlockerPositions [index] = blockingRends [index].transform.position;
 				continue;
 			}
 
