@@ -237,8 +237,8 @@ public class Phantom : MonoBehaviour, NodeOccupier {
                     if (!PortalMonolith.IsInShadow(ghostObject.transform.position, wssLights, blockingRends, doHeight: true, 0.5f, 0.7f)) {
                         targetNode = previousNode;
                         ghostObject.transform.position = prevGhostPosition;
-                        relativePosition = prevGhostPosition - targetNode.GetPosition();
-                        currentNodePreviousYRot = targetNode.transform.rotation.eulerAngles.y;
+                        relativePosition = prevGhostPosition - currentNode.GetPosition();
+                        currentNodePreviousYRot = currentNode.transform.rotation.eulerAngles.y;
                     }
 
                     float angle = 0f;

@@ -302,19 +302,16 @@ public class GridTests : GameTest
         Assert.Equal(ghostTiles[1], walker.GetNode());
     }
 
-    [Fact]
-    public void B4_Phantom()
+    // A phantom on start heading down (-z), lit only by a light at lightAt.
+    static Phantom MakePhantom(Node start, Vector3 lightAt, float range)
     {
-        Node[] right = null;
-        Level(() => right = Column(1));
-        Probe button = Button(right[1]);
         WssLight light = Scenes.Make("Light").AddComponent<WssLight>();
         light.levelIsOptimized = true;
-        light.range = 0.3f;
-        light.transform.position = right[0].GetPosition();
+        light.range = range;
+        light.transform.position = lightAt;
         Scenes.Activate(light);
         GameObject go = Scenes.Make("Phantom");
-        go.transform.position = right[2].GetPosition();
+        go.transform.position = start.GetPosition();
         GameObject ghost = Scenes.Make("Ghost", go.transform, false, true);
         Scenes.Make("Inner", ghost.transform, false, true);
         ghost.AddComponent<Animator>();
@@ -322,10 +319,21 @@ public class GridTests : GameTest
         Phantom phantom = go.AddComponent<Phantom>();
         phantom.wssLights = new[] { light };
         phantom.blockingRends = new Renderer[0];
-        phantom.allowedNodes = new Node[0];
-        phantom.disallowedNodes = new Node[] { Scenes.nodes[1] };
+        phantom.allowedNodes = phantom.disallowedNodes = new Node[0];
         phantom.direction = new Vector2(0, -1);
-        Scenes.Activate(phantom);
+        return Scenes.Activate(phantom);
+    }
+
+    [Fact]
+    public void B4_Phantom()
+    {
+        Node[] right = null;
+        Level(() => right = Column(1));
+        Probe button = Button(right[1]);
+        Phantom phantom = MakePhantom(right[2], right[0].GetPosition(), 0.3f);
+        WssLight light = phantom.wssLights[0];
+        GameObject go = phantom.gameObject, ghost = go.transform.GetChild(0).gameObject;
+        phantom.disallowedNodes = new Node[] { Scenes.nodes[1] };
         Frames(20);
         Assert.Equal(go, right[1].GetOccupiedBy());
         Assert.Null(right[2].GetOccupiedBy());
@@ -342,6 +350,18 @@ public class GridTests : GameTest
         // (1,-1) is lit, so the ghost walks only (1,0) and (1,1).
         Frames(60);
         Assert.Null(right[0].GetOccupiedBy());
+    }
+
+    [Fact]
+    public void B4_PhantomStepsBackFromLightAfterHandOver()
+    {
+        Node[] right = null;
+        Level(() => right = Column(1));
+        // Lights the way from (1,1) to (1,0) between z 0.05 and 0.45 only, past the hand-over at 0.5.
+        Transform ghost = MakePhantom(right[2], new Vector3(2, 0, 0.25f), Mathf.Sqrt(1.04f) - 0.5f).transform.GetChild(0);
+        float lowest = 1;
+        for (int i = 0; i < 40; i++) { Frames(1); lowest = Mathf.Min(lowest, ghost.position.z); }
+        Assert.InRange(lowest, 0.4f, 0.5f);
     }
 
     [Fact]
