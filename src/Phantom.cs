@@ -106,6 +106,7 @@ public class Phantom : MonoBehaviour, NodeOccupier {
             if (!currentNode ||
                 ((allowedNodes.Length != 0 && System.Array.IndexOf(allowedNodes, currentNode) < 0) ||
                 System.Array.IndexOf(disallowedNodes, currentNode) >= 0)) {
+                currentNode = null;
                 return;
             }
             currentNode.SetOccupiedBy(this.gameObject);

@@ -365,6 +365,24 @@ public class GridTests : GameTest
     }
 
     [Fact]
+    public void B4_PhantomWaitsForAnAllowedNodeUnderItsTombstone()
+    {
+        Node[] right = null;
+        Level(() => right = Column(1));
+        Node variant = Scenes.Tile(1, 1);
+        variant.gameObject.SetActive(false);
+        Phantom phantom = MakePhantom(right[2], right[2].GetPosition(), 1);
+        phantom.disallowedNodes = new[] { variant };
+        Frames(1);
+        // The tile under the tombstone is swapped for a variant the phantom may not take.
+        right[2].gameObject.SetActive(false);
+        variant.gameObject.SetActive(true);
+        Frames(2);
+        Assert.Null(phantom.GetNode());
+        Assert.Null(variant.GetOccupiedBy());
+    }
+
+    [Fact]
     public void B5_Doorway()
     {
         Doorway door = null, other = null;
