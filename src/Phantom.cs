@@ -268,7 +268,7 @@ public class Phantom : MonoBehaviour, NodeOccupier {
                             angle = curGhostAngle + DEGREES_PER_SECOND * Time.deltaTime * Mathf.Sign(angle - curGhostAngle);
                         }
                     } else {
-                        angle = this.transform.rotation.eulerAngles.y + rotDelta;
+                        angle = ghostObject.transform.rotation.eulerAngles.y + rotDelta;
                     }
                     ghostObject.transform.rotation = Quaternion.AngleAxis(angle, Vector3.up);
 
