@@ -189,15 +189,20 @@ public class LightCam : MonoBehaviour {
 
     /// <summary>
     /// Renders and assigns the cubemap under the old slot's name with the light's range set to
-    /// zero, then moves index by diff and renders again under the new slot's name with the range
-    /// restored; e.g. index 1 with diff -1 ends in slot 0.
+    /// zero, zeroing the old slot's radius, then moves index by diff, writes position, range and
+    /// colour into the new slot and renders again under its name with the range restored; e.g.
+    /// index 1 with diff -1 ends in slot 0.
     /// </summary>
     public void UpdateIndex(sbyte diff) {
         float prevRange = light.range;
         light.SetRange(0.0f);
+        UpdateLightRange(0.0f);
         UpdateShadowMap();
         index += diff;
         light.SetRange(prevRange);
+        UpdateShadowPos();
+        UpdateLightRange(prevRange);
+        UpdateLightColor();
         UpdateShadowMap();
     }
 

@@ -139,6 +139,23 @@ public class LightTests : GameTest
     }
 
     [Fact]
+    public void E2_LightCamMovesToAnotherSlot()
+    {
+        WssLight lamp = Lamp(new Vector3(5, 6, 7), 3);
+        lamp.GetComponent<Light>().intensity = 2;
+        Material mat = new Material(Shader.Find("Shadow"));
+        LightCam cam = Cam(lamp, 1, mat, lamp.transform);
+        Frames(2);
+        cam.UpdateIndex(-1);
+        Frames(1);
+        Assert.Equal(0, Slot(mat, "_LightRadii", 1));
+        Assert.Equal(3, Slot(mat, "_LightRadii", 0));
+        Assert.Equal(7, Slot(mat, "_LightPosZ", 0));
+        Assert.Equal(2, Slot(mat, "_LightColorG", 0));
+        Assert.True(mat.properties.ContainsKey("_ShadowCube0"));
+    }
+
+    [Fact]
     public void E2_FlickerOptimizedLevelAndLightSlots()
     {
         Random.InitState(3);
