@@ -63,14 +63,18 @@ public class LightCam : MonoBehaviour {
         cam = GetComponent<Camera>();
         cam.depthTextureMode = DepthTextureMode.Depth;
 
+        RenderTextureDescriptor descriptor;
         if (GlobalController.performanceMode) {
-            renderTexture = RenderTexture.GetTemporary(LARGE_CUBEMAP_SIZE, LARGE_CUBEMAP_SIZE, 24);
+            descriptor = new RenderTextureDescriptor(LARGE_CUBEMAP_SIZE, LARGE_CUBEMAP_SIZE, RenderTextureFormat.Default, 24);
         } else {
-            renderTexture = RenderTexture.GetTemporary(SMALL_CUBEMAP_SIZE, SMALL_CUBEMAP_SIZE, 24);
+            descriptor = new RenderTextureDescriptor(SMALL_CUBEMAP_SIZE, SMALL_CUBEMAP_SIZE, RenderTextureFormat.Default, 24);
         }
 
-        // Cube dimension is what lets RenderToCubemap fill all six faces of this texture.
-        renderTexture.dimension = UnityEngine.Rendering.TextureDimension.Cube;
+        // Cube dimension is what lets RenderToCubemap fill all six faces of this texture. It is
+        // asked for up front, as GetTemporary mostly hands out a texture already created, whose
+        // dimension can no longer change.
+        descriptor.dimension = UnityEngine.Rendering.TextureDimension.Cube;
+        renderTexture = RenderTexture.GetTemporary(descriptor);
         renderTexture.hideFlags = HideFlags.HideAndDontSave;
 
         // Awake assumes light and shadowCasterTransforms are assigned; the records below are

@@ -13,8 +13,15 @@ namespace UnityEngine {
 	public class RenderTexture : Texture {
 		public RenderTexture(int width, int height, int depth) { }
 		public override TextureDimension dimension { get; set; }
-		public static RenderTexture GetTemporary(int width, int height, int depthBuffer) => new RenderTexture(width, height, depthBuffer);
+		public static RenderTexture GetTemporary(RenderTextureDescriptor desc) => new RenderTexture(0, 0, 0) { dimension = desc.dimension };
 		public static void ReleaseTemporary(RenderTexture temp) { }
+	}
+
+	public enum RenderTextureFormat { Default = 7 }
+
+	public struct RenderTextureDescriptor {
+		public RenderTextureDescriptor(int width, int height, RenderTextureFormat colorFormat, int depthBufferBits) : this() { }
+		public TextureDimension dimension { get; set; }
 	}
 
 	public sealed class Cubemap : Texture { }
