@@ -50,13 +50,16 @@ public class RenderedObject : MonoBehaviour {
     if (mf) {
       hasMeshFilter = true;
       // mf.mesh gives this object its own mesh instance, so writing vertex colours here affects
-      // only this object; sharedMesh below is the asset shared by every user of it.
+      // only this object; sharedMesh below is the asset shared by every user of it, so it is
+      // swapped for a copy of this object's own.
       _mesh = mf.mesh;
     } else {
       SkinnedMeshRenderer smr = transform.GetComponent<SkinnedMeshRenderer>();
       if (smr) {
         hasMeshFilter = true;
         _mesh = smr.sharedMesh;
+        if (_mesh)
+          _mesh = smr.sharedMesh = Instantiate(_mesh);
       }
     }
 

@@ -38,6 +38,9 @@ namespace UnityEngine
 
         public static void Destroy(Object obj) { if (obj) Engine.destroyQueue.Add(obj); }
 
+        // Copies an asset such as a Mesh, which keeps its arrays by value; not for GameObjects.
+        public static T Instantiate<T>(T original) where T : Object { return (T)original.MemberwiseClone(); }
+
         public static void DontDestroyOnLoad(Object target)
         {
             GameObject go = target is Component c ? c.gameObject : target as GameObject;

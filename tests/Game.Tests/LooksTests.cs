@@ -159,6 +159,25 @@ public class LooksTests : GameTest
     }
 
     [Fact]
+    public void G2_SkinnedObjectsSharingAMeshKeepTheirOwnColours()
+    {
+        Mesh shared = new Mesh { vertices = new Vector3[1], normals = new[] { Vector3.up } };
+        SkinnedMeshRenderer[] skins = new SkinnedMeshRenderer[2];
+        for (int i = 0; i < 2; i++)
+        {
+            GameObject go = Scenes.Make("Skinned");
+            skins[i] = go.AddComponent<SkinnedMeshRenderer>();
+            skins[i].sharedMesh = shared;
+            RenderedObject ro = go.AddComponent<RenderedObject>();
+            ro.renderProfile = new RenderedObject.RenderProfile(Color.white, i == 0 ? red : green, Color.white, Color.white);
+            Scenes.Activate(ro);
+        }
+        Same(red, skins[0].sharedMesh.colors[0]);
+        Same(green, skins[1].sharedMesh.colors[0]);
+        Assert.Empty(shared.colors);
+    }
+
+    [Fact]
     public void G2_RevealWaitsFadesFlickersAndFadesOut()
     {
         CanvasGroup group = Scenes.Make("Panel", null, true).AddComponent<CanvasGroup>();
