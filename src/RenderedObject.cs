@@ -150,9 +150,8 @@ public class RenderedObject : MonoBehaviour {
   }
 
   public void SetRenderProfile(RenderProfile rp) {
-    // Only the colours are compared, so a profile differing only in receiveShadow or isStrict does
-    // not recolour the mesh until another change.
-    bool changed = renderProfile.color != rp.color || renderProfile.topColor != rp.topColor || renderProfile.sideColor != rp.sideColor || renderProfile.forwardColor != rp.forwardColor;
+    bool changed = renderProfile.color != rp.color || renderProfile.topColor != rp.topColor || renderProfile.sideColor != rp.sideColor || renderProfile.forwardColor != rp.forwardColor
+      || renderProfile.receiveShadow != rp.receiveShadow || renderProfile.isStrict != rp.isStrict;
     renderProfile = rp;
 
     if (changed)
