@@ -39,6 +39,13 @@ public class MainCam : Shaker, Triggerable
         DoUpdate(gameObject, true);
     }
 
+    // The texture and material made in Start go with the camera.
+    void OnDestroy()
+    {
+        Destroy(rendText);
+        Destroy(mat);
+    }
+
     // Combine ppGhostShader with texture from ghost camera
     void OnRenderImage (RenderTexture source, RenderTexture destination) {
         // Without the ghost setup the frame is copied through unchanged.
