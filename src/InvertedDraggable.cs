@@ -263,10 +263,13 @@ public class InvertedDraggable : MonoBehaviour, Triggerable {
                     //This gives us the index of the child that's draggable
                     draggingIdx = -1;
                     // Climbs from the hit collider through its parents until one of them is a
-                    // direct child of this object.
+                    // direct child of this object; a hit under none of them starts nothing.
                     while(draggingIdx < 0 && cur != null) {
                         draggingIdx = (sbyte)System.Array.IndexOf(objectsToMove, cur);
-                        cur = cur.transform.parent.gameObject;
+                        cur = cur.transform.parent ? cur.transform.parent.gameObject : null;
+                    }
+                    if (draggingIdx < 0) {
+                        return;
                     }
 
                     startLocation = allPositions[draggingIdx];

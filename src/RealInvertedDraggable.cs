@@ -197,11 +197,13 @@ public class RealInvertedDraggable : RealDraggable {
                 GameObject g = hit.collider.gameObject;
                 draggingIdx = -1;
                 // Walks up from the hit collider until an ancestor is one of the moving children.
-                // If the hit object is not under any child, this loop reaches a root with no
-                // parent.
+                // If the hit object is not under any child, the click starts nothing.
                 while (draggingIdx < 0 && g) {
                     draggingIdx = (sbyte)System.Array.IndexOf(objectsToMove, g);
-                    g = g.transform.parent.gameObject;
+                    g = g.transform.parent ? g.transform.parent.gameObject : null;
+                }
+                if (draggingIdx < 0) {
+                    return;
                 }
                 startLocation = allPositions[draggingIdx];
             }

@@ -69,6 +69,47 @@ public class DragTests : GameTest
 
     static Vector3 PartPos(Component c, int i = 0) { return c.transform.GetChild(i).position; }
 
+    // The older linked parts at (-2, 0, 2) along `axis`: one that follows one to one, then a
+    // shadow-locked one (no lights reach it) at z + 1.5 that moves the other way.
+    static InvertedDraggable OldGroup(AxisUtil.Axis axis, float roundTo)
+    {
+        InvertedDraggable old = Draggable<InvertedDraggable>(new Vector3(-2, 0, 2), Vector3.zero, new Vector3(0, 0, 1.5f));
+        old.axis = axis;
+        old.roundTo = roundTo;
+        old.triggerOnDrag = new GameObject[0];
+        old.blockingRends = new Renderer[0];
+        old.wssLights = new WssLight[0];
+        old.relations = new[] { new InvertedDraggable.Relation { minRelPos = -2, maxRelPos = 2, triggerOnDrag = new GameObject[0] },
+            new InvertedDraggable.Relation { scale = -1, minRelPos = -2, maxRelPos = 2, lockWithShadow = true, triggerOnDrag = new GameObject[0] } };
+        return Scenes.Activate(old);
+    }
+
+    // The errors the engine logs (exceptions the scripts throw) while the action runs.
+    static string Errors(System.Action action)
+    {
+        System.IO.TextWriter before = System.Console.Error;
+        System.IO.StringWriter log = new System.IO.StringWriter();
+        System.Console.SetError(log);
+        try { action(); } finally { System.Console.SetError(before); }
+        return log.ToString();
+    }
+
+    [Fact]
+    public void C3_PressOnTheGroupsOwnColliderMovesNoPart()
+    {
+        RealInvertedDraggable group = Group();
+        InvertedDraggable old = OldGroup(AxisUtil.Axis.Z, 1);
+        group.gameObject.AddComponent<Collider>();
+        old.gameObject.AddComponent<Collider>();
+        Frames(1);
+        Assert.DoesNotContain("Exception", Errors(() => {
+            Drag(new Vector3(-2, 0, -3), new Vector3(-2, 0, -1.6f));
+            Drag(new Vector3(-2, 0, 2), new Vector3(-2, 0, 3.7f));
+        }));
+        Assert.Equal(0, group.transform.GetChild(0).localPosition.z, 3);
+        Assert.Equal(0, old.transform.GetChild(0).localPosition.z, 3);
+    }
+
     [Fact]
     public void C1_BlockOverGridNodes()
     {
