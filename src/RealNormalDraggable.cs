@@ -112,7 +112,7 @@ public class RealNormalDraggable : RealDraggable, NodeOccupier {
             } else if ((Util.GetMousePosition() - clickStartLocation).sqrMagnitude > SQR_CLICK_DISTANCE) {
                 StartDrag();
             }
-        } else if (settling) {
+        } else if (settling && myNode) {
             // Determines if box is still sliding along or more just "resting" at its spot and sliding to compensate
             if (sliding) {
                 // Calculate new velocity
@@ -172,8 +172,10 @@ public class RealNormalDraggable : RealDraggable, NodeOccupier {
                 }
             }
         } else {
-            // When neither held nor settling, the block sits exactly on its node.
-            myPos = myNode.GetPosition() - transform.position;
+            // When neither held nor settling, the block sits exactly on its node, if it has one.
+            if (myNode) {
+                myPos = myNode.GetPosition() - transform.position;
+            }
             if (duringSource) {
                 duringSource.volume = 0;
             }
@@ -224,14 +226,16 @@ public class RealNormalDraggable : RealDraggable, NodeOccupier {
         }
 
         // Always snaps back to node y rotation (eg portal wall)
-        Vector3 rotation = objectToMove.transform.rotation.eulerAngles;
-        // Yaw is always taken from the node, overriding the lean and settle rotation on the y
-        // axis.
-        rotation.y = myNode.gameObject.transform.rotation.eulerAngles.y;
-        objectToMove.transform.rotation = Quaternion.Euler(rotation);
+        if (myNode) {
+            Vector3 rotation = objectToMove.transform.rotation.eulerAngles;
+            // Yaw is always taken from the node, overriding the lean and settle rotation on the y
+            // axis.
+            rotation.y = myNode.gameObject.transform.rotation.eulerAngles.y;
+            objectToMove.transform.rotation = Quaternion.Euler(rotation);
 
-        // Height is always pinned to the node, so dragging never changes y.
-        myPos.y = myNode.GetPosition().y - transform.position.y;
+            // Height is always pinned to the node, so dragging never changes y.
+            myPos.y = myNode.GetPosition().y - transform.position.y;
+        }
         base.Update();
     }
 
@@ -434,7 +438,9 @@ public class RealNormalDraggable : RealDraggable, NodeOccupier {
     
     protected override void EndDrag() {
         base.EndDrag();
-        relativeTargetPosition = transform.position + myPos - myNode.GetPosition();
+        if (myNode) {
+            relativeTargetPosition = transform.position + myPos - myNode.GetPosition();
+        }
 
         snapBackTimer = snapBackTime;
 

@@ -95,6 +95,23 @@ public class DragTests : GameTest
     }
 
     [Fact]
+    public void C1_BlockWhoseNodeIsRemovedStaysPut()
+    {
+        Node tile = Level(2, -2)[0];
+        RealNormalDraggable block = Draggable<RealNormalDraggable>(new Vector3(2, 0, -2));
+        block.allowedNodes = new List<Node>();
+        block.disappearOnNodeRemove = false;
+        Setup(block);
+        Frames(1);
+        Assert.DoesNotContain("Exception", Errors(() => {
+            tile.gameObject.SetActive(false);
+            Drag(new Vector3(2, 0, -2), new Vector3(2, 0, -1));
+            Frames(30);
+        }));
+        Assert.True(PartPos(block) == new Vector3(2, 0, -2));
+    }
+
+    [Fact]
     public void C3_PressOnTheGroupsOwnColliderMovesNoPart()
     {
         RealInvertedDraggable group = Group();
