@@ -425,9 +425,11 @@ public class InvertedDraggable : MonoBehaviour, Triggerable {
             if (relations[i].lockWithShadow) {
 
                 // A shadow-locked child snaps to its own grid, |roundTo × scale|; roundTo 1 with
-                // scale −0.5 gives steps of 0.5.
+                // scale −0.5 gives steps of 0.5. A zero grid leaves it unsnapped.
                 float roundTo2 = Mathf.Abs(roundTo * relations[i].scale);
-                allPositions[i] = AxisUtil.SetAxisValue(axis, allPositions[i], Mathf.Round(AxisUtil.GetAxisValue(axis, allPositions[i]) / roundTo2) * roundTo2);
+                if (roundTo2 > 0) {
+                    allPositions[i] = AxisUtil.SetAxisValue(axis, allPositions[i], Mathf.Round(AxisUtil.GetAxisValue(axis, allPositions[i]) / roundTo2) * roundTo2);
+                }
 
                 // The distance the snap moved the child is added to its offset.
                 float oldPos = AxisUtil.GetAxisValue(axis, allPositions[i] - objectsToMove[i].transform.localPosition);

@@ -267,10 +267,12 @@ public class RealInvertedDraggable : RealDraggable {
         for (byte i = 0; i < objectsToMove.Length; i++) {
             // Inconsistencies may have came in from shado box moving normally (before locked with shadow)
             if (relations[i].lockWithShadow) {
-                // A shadow-locked part is snapped on a grid of roundTo times its own scale; its
-                // scale and roundTo must be nonzero, or the division here gives NaN.
+                // A shadow-locked part is snapped on a grid of roundTo times its own scale; a zero
+                // scale or roundTo leaves it unsnapped.
                 float round = Mathf.Abs(roundTo * relations[i].scale);
-                allPositions[i] = AxisUtil.SetAxisValue(axis, allPositions[i], Mathf.Round(AxisUtil.GetAxisValue(axis, allPositions[i]) / round) * round);
+                if (round > 0) {
+                    allPositions[i] = AxisUtil.SetAxisValue(axis, allPositions[i], Mathf.Round(AxisUtil.GetAxisValue(axis, allPositions[i]) / round) * round);
+                }
 
                 float difference = AxisUtil.GetAxisValue(axis, allPositions[i] - objectsToMove[i].transform.localPosition);
                 // The change made by snapping is added to the part's offset as well.

@@ -128,6 +128,20 @@ public class DragTests : GameTest
     }
 
     [Fact]
+    public void C3_UnroundedDragKeepsTheShadowLockedPartInPlace()
+    {
+        RealInvertedDraggable group = Group();
+        group.roundTo = 0;
+        InvertedDraggable old = OldGroup(AxisUtil.Axis.Z, 0);
+        Frames(1);
+        Drag(new Vector3(-2, 0, -3), new Vector3(-2, 0, -1.6f));
+        Drag(new Vector3(-2, 0, 2), new Vector3(-2, 0, 3));
+        Assert.Equal(1.4f, group.transform.GetChild(0).localPosition.z, 3);
+        Assert.Equal(0, group.transform.GetChild(2).localPosition.z, 3);
+        Assert.Equal(1.5f, old.transform.GetChild(1).localPosition.z, 3);
+    }
+
+    [Fact]
     public void C1_BlockOverGridNodes()
     {
         List<Node> column = Level(2, -2, -1, 0, 1);
