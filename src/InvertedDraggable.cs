@@ -133,13 +133,14 @@ public class InvertedDraggable : MonoBehaviour, Triggerable {
             allPositions[i] = objectsToMove[i].transform.localPosition;
         }
 
+        // The drag plane holds the drag axis: vertical for Y and Z, horizontal for X.
         switch (axis) {
 
-            case AxisUtil.Axis.X:
+            case AxisUtil.Axis.Y:
             default:
                 floorPlane = new Plane(new Vector3(1f, 0f, 0f), transform.position);
                 break;
-            case AxisUtil.Axis.Y:
+            case AxisUtil.Axis.X:
                 floorPlane = new Plane(new Vector3(0f, 1f, 0f), transform.position);
                 break;
         }

@@ -76,13 +76,13 @@ public class RealInvertedDraggable : RealDraggable {
             allPositions[i] = objectsToMove[i].transform.localPosition;
         }
 
-        // Dragging reads the cursor on a plane through this object; for the X axis the plane's
-        // normal is along X, and every other axis uses a horizontal plane.
+        // Dragging reads the cursor on a plane through this object that holds the drag axis; for
+        // the Y axis the plane's normal is along X, and every other axis uses a horizontal plane.
         switch (axis) {
-            case AxisUtil.Axis.X:
+            case AxisUtil.Axis.Y:
                 floorPlane = new Plane(new Vector3(1, 0, 0), transform.position);
                 break;
-            case AxisUtil.Axis.Y:
+            case AxisUtil.Axis.X:
             default:
                 floorPlane = new Plane(new Vector3(0, 1, 0), transform.position);
                 break;

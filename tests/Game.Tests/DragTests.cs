@@ -142,6 +142,23 @@ public class DragTests : GameTest
     }
 
     [Fact]
+    public void C3_PartsAlongXFollowTheCursor()
+    {
+        Level(0);
+        RealInvertedDraggable group = Draggable<RealInvertedDraggable>(new Vector3(-2, 0, -3), Vector3.zero, new Vector3(0, 0, 1.5f));
+        group.axis = AxisUtil.Axis.X;
+        group.roundTo = 1;
+        group.relations = new[] { Relation(1, -2, 2, false), Relation(-1, -2, 2, false) };
+        Setup(group);
+        InvertedDraggable old = OldGroup(AxisUtil.Axis.X, 1);
+        Frames(1);
+        Drag(new Vector3(-2, 0, -3), new Vector3(-0.6f, 0, -3));
+        Drag(new Vector3(-2, 0, 2), new Vector3(-0.6f, 0, 2));
+        Assert.Equal(-1, group.transform.GetChild(1).localPosition.x, 3);
+        Assert.Equal(1, old.transform.GetChild(0).localPosition.x, 3);
+    }
+
+    [Fact]
     public void C1_BlockOverGridNodes()
     {
         List<Node> column = Level(2, -2, -1, 0, 1);
