@@ -402,10 +402,9 @@ public class InvertedDraggable : MonoBehaviour, Triggerable {
             }
         }
 
-        // The plain triggerOnDrag list gets Trigger again here, as it did on grab, while the
-        // relation lists get Untrigger.
+        // The plain triggerOnDrag list gets Untrigger, as the relation lists do, undoing the grab.
         for (byte i = 0; i < triggerables.Length; i++) {
-            triggerables[i].Trigger(this.gameObject);
+            triggerables[i].Untrigger(this.gameObject);
         }
 
         //Do visual stuff

@@ -69,6 +69,13 @@ public class DragTests : GameTest
 
     static Vector3 PartPos(Component c, int i = 0) { return c.transform.GetChild(i).position; }
 
+    class TriggerRecorder : MonoBehaviour, Triggerable
+    {
+        public int on;
+        public void Trigger(GameObject triggeredBy) { on++; }
+        public void Untrigger(GameObject triggeredBy) { on--; }
+    }
+
     // The older linked parts at (-2, 0, 2) along `axis`: one that follows one to one, then a
     // shadow-locked one (no lights reach it) at z + 1.5 that moves the other way.
     static InvertedDraggable OldGroup(AxisUtil.Axis axis, float roundTo)
@@ -156,6 +163,18 @@ public class DragTests : GameTest
         Drag(new Vector3(-2, 0, 2), new Vector3(-0.6f, 0, 2));
         Assert.Equal(-1, group.transform.GetChild(1).localPosition.x, 3);
         Assert.Equal(1, old.transform.GetChild(0).localPosition.x, 3);
+    }
+
+    [Fact]
+    public void C3_OldGroupsDragEndUntriggers()
+    {
+        Level(0);
+        TriggerRecorder recorder = Scenes.Make("Recorder", null, false, true).AddComponent<TriggerRecorder>();
+        InvertedDraggable old = OldGroup(AxisUtil.Axis.X, 1);
+        old.triggerOnDrag = new[] { recorder.gameObject };
+        Frames(1);
+        Drag(new Vector3(-2, 0, 2), new Vector3(-0.6f, 0, 2));
+        Assert.Equal(0, recorder.on);
     }
 
     [Fact]
