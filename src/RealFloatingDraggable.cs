@@ -207,9 +207,17 @@ public class RealFloatingDraggable : RealDraggable {
                     }                    
                 }
                 if (sliding) {
-                    // Coasting clamps only to the outer limits; blockers are not checked here.
-                    float targetPos = Mathf.Min(Mathf.Max(AxisUtil.GetAxisValue(axis, myPos) + amount, minRelPos), maxRelPos);
-                    amount = targetPos - AxisUtil.GetAxisValue(axis, myPos);
+                    // Coasting clamps to the outer limits and stops just short of the first active
+                    // blocker ahead, as dragging does.
+                    float pos = AxisUtil.GetAxisValue(axis, myPos);
+                    float targetPos = Mathf.Min(Mathf.Max(pos + amount, minRelPos), maxRelPos);
+                    for (byte i = 0; i < blockerPositions.Length; i++) {
+                        float bPos = AxisUtil.GetAxisValue(axis, blockerPositions[i]);
+                        if (blockers[i].activeInHierarchy && (bPos - pos) * amount > 0 && (targetPos - bPos) * amount >= 0) {
+                            targetPos = bPos - 0.001f * Mathf.Sign(amount);
+                        }
+                    }
+                    amount = targetPos - pos;
                     myPos = AxisUtil.SetAxisValue(axis, myPos, targetPos);
                     HandleScalables(amount);
                 }

@@ -119,6 +119,28 @@ public class DragTests : GameTest
     }
 
     [Fact]
+    public void C2_FlickTowardABlockerStopsAtIt()
+    {
+        Level(0);
+        RealFloatingDraggable slider = Draggable<RealFloatingDraggable>(new Vector3(-2, 0, 2));
+        slider.axis = AxisUtil.Axis.X;
+        slider.maxRelPos = 3;
+        slider.blockers = new[] { Scenes.Make("Blocker", null, false, true) };
+        slider.blockers[0].transform.position = new Vector3(0, 0, 2);
+        slider.scaleOnDrag = new GameObject[0];
+        Setup(slider);
+        Frames(1);
+        foreach (float x in new[] { -2, -1.6f, -1, -0.4f })
+        {
+            EngineDriver.SetMouse(Pixel(new Vector3(x, 0, 2)), true);
+            Frames(1);
+        }
+        EngineDriver.SetMouse(Pixel(new Vector3(-0.4f, 0, 2)), false);
+        Frames(30);
+        Assert.Equal(2, PartPos(slider).x - slider.transform.position.x, 3);
+    }
+
+    [Fact]
     public void C3_PressOnTheGroupsOwnColliderMovesNoPart()
     {
         RealInvertedDraggable group = Group();
