@@ -247,7 +247,8 @@ public class RealDraggableRotate : RealDraggable {
                 if (Mathf.Abs(velocity) < MIN_VELOCITY * Time.deltaTime) {
                     sliding = false;
                 }
-                if (sliding) {
+                // Coasting keeps to the enabled directions, as dragging does.
+                if (sliding && ((velocity < 0 && rotateClockwise) || (velocity > 0 && rotateCounterClockwise))) {
                     RotateObject(-velocity);
                 }
             }

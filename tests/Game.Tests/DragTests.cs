@@ -141,6 +141,23 @@ public class DragTests : GameTest
     }
 
     [Fact]
+    public void C4_FlickInADisabledDirectionDoesNotCoast()
+    {
+        RealDraggableRotate turn = Turnable(45);
+        turn.rotateCounterClockwise = false;
+        Frames(1);
+        for (int i = 0; i <= 4; i++)
+        {
+            float a = i * 30 * Mathf.Deg2Rad;
+            EngineDriver.SetMouse(Pixel(turn.transform.position + new Vector3(Mathf.Cos(a), 0, Mathf.Sin(a))), true);
+            Frames(1);
+        }
+        EngineDriver.SetMouse(Vector3.zero, false);
+        Frames(60);
+        Assert.Equal(0, turn.transform.GetChild(0).eulerAngles.y, 3);
+    }
+
+    [Fact]
     public void C3_PressOnTheGroupsOwnColliderMovesNoPart()
     {
         RealInvertedDraggable group = Group();
