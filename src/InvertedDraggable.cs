@@ -371,6 +371,8 @@ public class InvertedDraggable : MonoBehaviour, Triggerable {
         //Disable all nodes connected to this
         Node.DisconnectGroup(allNodes);
 
+        // A source still fading from the last drag goes back to the pool before the new one.
+        SoundManager.ReturnAudioSource(duringSource);
         // The starting volume is stored so that the fade after release can scale from it.
         duringSource = SoundManager.GetAudioSource(duringSound);
         if (duringSource) {
