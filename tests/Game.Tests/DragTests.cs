@@ -145,15 +145,7 @@ public class DragTests : GameTest
     {
         RealDraggableRotate turn = Turnable(45);
         turn.rotateCounterClockwise = false;
-        Frames(1);
-        for (int i = 0; i <= 4; i++)
-        {
-            float a = i * 30 * Mathf.Deg2Rad;
-            EngineDriver.SetMouse(Pixel(turn.transform.position + new Vector3(Mathf.Cos(a), 0, Mathf.Sin(a))), true);
-            Frames(1);
-        }
-        EngineDriver.SetMouse(Vector3.zero, false);
-        Frames(60);
+        Flick(turn, 0, 30, 60, 90, 120);
         Assert.Equal(0, turn.transform.GetChild(0).eulerAngles.y, 3);
     }
 
@@ -423,14 +415,12 @@ public class DragTests : GameTest
         Assert.NotEqual(Quaternion.identity, wheel.transform.rotation);
     }
 
-    [Fact]
-    public void C4_FlickAcrossTheSeamCoastsAFewDegrees()
+    // The cursor held a frame at each angle (degrees) on a circle round the turnable's pivot,
+    // then released for two seconds.
+    static void Flick(RealDraggableRotate turn, params float[] degrees)
     {
-        RealDraggableRotate turn = Turnable(45);
         Frames(1);
-        // Clockwise seen from above, across the pivot's +x side (where the cursor angle wraps),
-        // released the frame after.
-        foreach (float d in new float[] { -24, -16, -8, 2 })
+        foreach (float d in degrees)
         {
             float a = d * Mathf.Deg2Rad;
             EngineDriver.SetMouse(Pixel(turn.transform.position + new Vector3(Mathf.Cos(a), 0, Mathf.Sin(a))), true);
@@ -438,6 +428,15 @@ public class DragTests : GameTest
         }
         EngineDriver.SetMouse(Vector3.zero, false);
         Frames(60);
+    }
+
+    [Fact]
+    public void C4_FlickAcrossTheSeamCoastsAFewDegrees()
+    {
+        RealDraggableRotate turn = Turnable(45);
+        // Clockwise seen from above, across the pivot's +x side (where the cursor angle wraps),
+        // released the frame after.
+        Flick(turn, -24, -16, -8, 2);
         Assert.Equal(315, turn.transform.GetChild(0).eulerAngles.y, 3);
     }
 
