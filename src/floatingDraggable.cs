@@ -232,16 +232,9 @@ public class floatingDraggable : MonoBehaviour, Triggerable {
                 // Masked step: for moveIn (0,0,1), myPos (0,1,2) and pos (0.5,1,2.6), t = (0,1,2)
                 // + (0,0,2.6) − (0,1,2) = (0,0,0.6).
                 Vector3 t = Vector3.Scale(myPos, new Vector3(1f, 1f, 1f) - moveIn) + Vector3.Scale(pos, moveIn) - myPos;
-                // Adding .001 keeps zero components from zeroing the product, so for a single-axis
-                // step the sign follows that axis: 0.6 gives +0.6 and −0.6 gives −0.6.
-                amount = Vector3.Magnitude(t) * Mathf.Sign((t.x + .001f) * (t.y + .001f) * (t.z + .001f));
                 myPos = Vector3.Scale(myPos, new Vector3(1f, 1f, 1f) - moveIn) + Vector3.Scale(pos, moveIn);
 
-                if (scalables != null) {
-                    for (byte i = 0; i < scalables.Count; i++) {
-                        scalables[i].Scale(amount, this.gameObject);
-                    }
-                }
+                ReportStep(t);
             }
         } else {
 
@@ -273,13 +266,7 @@ public class floatingDraggable : MonoBehaviour, Triggerable {
                 }
 
                 // Each step of the slide is reported to the scalables, as the drag's are.
-                t = myPos - t;
-                amount = Vector3.Magnitude(t) * Mathf.Sign((t.x + .001f) * (t.y + .001f) * (t.z + .001f));
-                if (scalables != null) {
-                    for (byte i = 0; i < scalables.Count; i++) {
-                        scalables[i].Scale(amount, this.gameObject);
-                    }
-                }
+                ReportStep(myPos - t);
             }
         }
        objectToMove.transform.localPosition = myPos;
@@ -288,6 +275,18 @@ public class floatingDraggable : MonoBehaviour, Triggerable {
         if (duringSource && !duringSource.isPlaying) {
             SoundManager.ReturnAudioSource(duringSource);
             duringSource = null;
+        }
+    }
+
+    // Reports a step to the scalables as a signed length. Adding .001 keeps zero components from
+    // zeroing the product, so for a single-axis step the sign follows that axis: 0.6 gives +0.6
+    // and −0.6 gives −0.6.
+    private void ReportStep(Vector3 t) {
+        amount = Vector3.Magnitude(t) * Mathf.Sign((t.x + .001f) * (t.y + .001f) * (t.z + .001f));
+        if (scalables != null) {
+            for (byte i = 0; i < scalables.Count; i++) {
+                scalables[i].Scale(amount, this.gameObject);
+            }
         }
     }
 
@@ -342,15 +341,9 @@ public class floatingDraggable : MonoBehaviour, Triggerable {
             }
 
             Vector3 t = newPos - myPos;
-            amount = Vector3.Magnitude(newPos - myPos) * Mathf.Sign((t.x + .001f) * (t.y + .001f) * (t.z + .001f));
-
             myPos = newPos;
 
-            if (scalables != null) {
-                for (byte i = 0; i < scalables.Count; i++) {
-                    scalables[i].Scale(amount, this.gameObject);
-                }
-            }
+            ReportStep(t);
 
             for (byte i = 0; i < nodes.Length; i++) {
                 nodes[i].RecalculateEdges(true);
