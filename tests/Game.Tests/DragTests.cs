@@ -77,17 +77,18 @@ public class DragTests : GameTest
     }
 
     // The older linked parts at (-2, 0, 2) along `axis`: one that follows one to one, then a
-    // shadow-locked one (no lights reach it) at z + 1.5 that moves the other way.
-    static InvertedDraggable OldGroup(AxisUtil.Axis axis, float roundTo)
+    // second one, by default a shadow-locked one (no lights reach it) at z + 1.5 that moves the
+    // other way.
+    static InvertedDraggable OldGroup(AxisUtil.Axis axis, float roundTo, Vector3? at = null, float scale = -1, bool lockWithShadow = true)
     {
-        InvertedDraggable old = Draggable<InvertedDraggable>(new Vector3(-2, 0, 2), Vector3.zero, new Vector3(0, 0, 1.5f));
+        InvertedDraggable old = Draggable<InvertedDraggable>(new Vector3(-2, 0, 2), Vector3.zero, at ?? new Vector3(0, 0, 1.5f));
         old.axis = axis;
         old.roundTo = roundTo;
         old.triggerOnDrag = new GameObject[0];
         old.blockingRends = new Renderer[0];
         old.wssLights = new WssLight[0];
         old.relations = new[] { new InvertedDraggable.Relation { minRelPos = -2, maxRelPos = 2, triggerOnDrag = new GameObject[0] },
-            new InvertedDraggable.Relation { scale = -1, minRelPos = -2, maxRelPos = 2, lockWithShadow = true, triggerOnDrag = new GameObject[0] } };
+            new InvertedDraggable.Relation { scale = scale, minRelPos = -2, maxRelPos = 2, lockWithShadow = lockWithShadow, triggerOnDrag = new GameObject[0] } };
         return Scenes.Activate(old);
     }
 
@@ -345,13 +346,7 @@ public class DragTests : GameTest
         // The older InvertedDraggable needs a camera that does not look along its vertical plane.
         Camera.main.transform.rotation = Quaternion.Euler(30, 45, 0);
         Camera.main.transform.position = Camera.main.transform.rotation * new Vector3(0, 0, -20);
-        InvertedDraggable old = Draggable<InvertedDraggable>(new Vector3(-2, 0, 2), Vector3.zero, new Vector3(1.5f, 0, 0));
-        old.axis = AxisUtil.Axis.Z;
-        old.roundTo = 1;
-        old.triggerOnDrag = new GameObject[0];
-        old.relations = new[] { new InvertedDraggable.Relation { minRelPos = -2, maxRelPos = 2, triggerOnDrag = new GameObject[0] },
-            new InvertedDraggable.Relation { scale = 0.5f, minRelPos = -2, maxRelPos = 2, triggerOnDrag = new GameObject[0] } };
-        Scenes.Activate(old);
+        InvertedDraggable old = OldGroup(AxisUtil.Axis.Z, 1, new Vector3(1.5f, 0, 0), 0.5f, false);
         Frames(1);
         Drag(new Vector3(-2, 0, 2), new Vector3(-2, 0, 3.7f));
         Assert.Equal(2, old.transform.GetChild(0).localPosition.z, 3);
