@@ -434,8 +434,7 @@ public class InvertedDraggable : MonoBehaviour, Triggerable {
                 }
 
                 // The distance the snap moved the child is added to its offset.
-                float oldPos = AxisUtil.GetAxisValue(axis, allPositions[i] - objectsToMove[i].transform.localPosition);
-                offsets[i] += oldPos;
+                offsets[i] += AxisUtil.GetAxisValue(axis, allPositions[i] - objectsToMove[i].transform.localPosition);
                 objectsToMove[i].transform.localPosition = allPositions[i];
             }
         }
