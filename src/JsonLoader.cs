@@ -130,8 +130,7 @@ public class JsonLoader : MonoBehaviour {
         // returned, with its arrays and dictionaries still null.
         GameData data = new GameData();
         if (File.Exists(filePath)) {
-            string sToParse = File.ReadAllText(filePath);
-            data = LoadLevelData(sToParse);
+            data = LoadLevelData(File.ReadAllText(filePath));
         }
         else {
             Debug.LogError("Cannot load game data!");
