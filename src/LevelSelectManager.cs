@@ -465,21 +465,21 @@ public class LevelSelectManager : MonoBehaviour
         }
 
         // find height of right corner of shadow triangle
-		float temp;
+		float cornerHeight;
 		if(1f - 2f*Mathf.Abs(toReturn) > 0)
-			temp = (_instance.shadowPosOffset + _instance.width)*Mathf.Tan( (rotationAngle - _instance.shadowAngle) * Mathf.PI / 180 );
+			cornerHeight = (_instance.shadowPosOffset + _instance.width)*Mathf.Tan( (rotationAngle - _instance.shadowAngle) * Mathf.PI / 180 );
 		else
-			temp = -(_instance.shadowPosOffset + _instance.width)*Mathf.Tan( (rotationAngle + _instance.shadowAngle) * Mathf.PI / 180 );
+			cornerHeight = -(_instance.shadowPosOffset + _instance.width)*Mathf.Tan( (rotationAngle + _instance.shadowAngle) * Mathf.PI / 180 );
 
 		// t is same as ratio, but in terms of half height
 		if(1f - 2f*Mathf.Abs(toReturn) > 0)
-            toReturn = (_instance.height/2f - temp)/_instance.height;
+            toReturn = (_instance.height/2f - cornerHeight)/_instance.height;
         else
-            toReturn = (_instance.height/2f + temp)/_instance.height;
+            toReturn = (_instance.height/2f + cornerHeight)/_instance.height;
 
 		// A negative corner height means the shadow edge has passed the middle, so the result is
 		// clamped to half.
-		if(temp < 0f)
+		if(cornerHeight < 0f)
 			toReturn = 0.5f;
 
 		if(ratio >= 0)
