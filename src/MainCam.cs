@@ -20,11 +20,11 @@ public class MainCam : Shaker, Triggerable
             int[] dims = CamResize.GetDesiredSize(ghostCam);
             // Sized from CamResize with a 24-bit depth buffer.
             rendText = new RenderTexture(dims[0], dims[1], 24);
-            Rect temp = ghostCam.rect;
+            Rect savedRect = ghostCam.rect;
             ghostCam.targetTexture = rendText;
             // Setting targetTexture can reset the viewport rect, so it is saved first and put
             // back.
-            ghostCam.rect = temp;
+            ghostCam.rect = savedRect;
 
             // Set material shader
             mat = new Material(ppGhostShader);
