@@ -545,7 +545,6 @@ public class Node : MonoBehaviour, Triggerable
                 {
                     if (nodes[i].boundaries[j].GetConnectedNode() && !nodes.Contains(nodes[i].boundaries[j].GetConnectedNode()))
                     {
-                        Node n = nodes[i].boundaries[j].GetConnectedNode();
                         nodes[i].boundaries[j].Disconnect();
                     }
                 }
