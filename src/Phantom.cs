@@ -113,7 +113,7 @@ public class Phantom : MonoBehaviour, NodeOccupier {
             currentNodePreviousYRot = currentNode.transform.rotation.eulerAngles.y;
         }
 
-		bool tombstoneIsInShadow = PortalMonolith.IsInShadow (tombstoneObject.transform.position, wssLights, blockingRends, doHeight:true, 0.5f, 0.7f);
+		bool tombstoneIsInShadow = PortalMonolith.IsInShadow (tombstoneObject.transform.position, wssLights, blockingRends, doHeight:true, RADIUS, 0.7f);
         // The first frame the inner ghost becomes active forces a full shadow/light transition, so
         // the node trigger state matches the current lighting even without a change.
         if (!innerGhostObjectActive && innerGhostObject.activeSelf) { // I know, this is awkwardly coded, sorry
@@ -140,7 +140,7 @@ public class Phantom : MonoBehaviour, NodeOccupier {
             }
 
             if (ghostReappearTimer <= 0f) {
-                if (!PortalMonolith.IsInShadow(ghostObject.transform.position, wssLights, blockingRends, doHeight: true, 0.5f, 0.7f)) {
+                if (!PortalMonolith.IsInShadow(ghostObject.transform.position, wssLights, blockingRends, doHeight: true, RADIUS, 0.7f)) {
                     GhostPutInLight();
                 } else {
                     if (!targetNode) {
@@ -207,7 +207,7 @@ public class Phantom : MonoBehaviour, NodeOccupier {
                                 tombstoneObject.transform.position = targetNode.transform.position;
                                 // The handover is refused if the target node's tombstone spot is
                                 // lit, so the tombstone never sits in light because of walking.
-                                if (!PortalMonolith.IsInShadow(tombstoneObject.transform.position, wssLights, blockingRends, doHeight: true, 0.5f, 0.7f)) {
+                                if (!PortalMonolith.IsInShadow(tombstoneObject.transform.position, wssLights, blockingRends, doHeight: true, RADIUS, 0.7f)) {
                                     tombstoneObject.transform.position = currentNode.transform.position;
                                     targetNode = currentNode;
                                 } else {
@@ -235,7 +235,7 @@ public class Phantom : MonoBehaviour, NodeOccupier {
                     ghostObject.transform.position = currentNode.GetPosition() + relativePosition;
                     // If the new position is lit, the ghost steps back and heads for the previous
                     // node.
-                    if (!PortalMonolith.IsInShadow(ghostObject.transform.position, wssLights, blockingRends, doHeight: true, 0.5f, 0.7f)) {
+                    if (!PortalMonolith.IsInShadow(ghostObject.transform.position, wssLights, blockingRends, doHeight: true, RADIUS, 0.7f)) {
                         targetNode = previousNode;
                         ghostObject.transform.position = prevGhostPosition;
                         relativePosition = prevGhostPosition - currentNode.GetPosition();
@@ -300,7 +300,7 @@ public class Phantom : MonoBehaviour, NodeOccupier {
                 origDir = direction;
             }
 
-            if (n && NodeIsAllowed(n) && PortalMonolith.IsInShadow(n.gameObject.transform.position, wssLights, blockingRends, doHeight: true, 0.5f, 0.7f)) {
+            if (n && NodeIsAllowed(n) && PortalMonolith.IsInShadow(n.gameObject.transform.position, wssLights, blockingRends, doHeight: true, RADIUS, 0.7f)) {
                 return n;
             }
 			switch (i) {
