@@ -62,13 +62,13 @@ public class RealDraggable : Shaker, Triggerable {
 	protected Vector3 dragStartLocation;
 	protected Vector3 clickPoint;
 
-	protected List<Triggerable> ed; //List of objects that need to be triggered to do something
+	protected List<Triggerable> dragTriggerables; //List of objects that need to be triggered to do something
 
 	protected ColorChanger[] colorChangers;
 
 	protected AudioSource duringSource;
 
-	protected Plane ee;
+	protected Plane dragPlane;
 
 
 	protected RenderedObject[] renderedObjects;
@@ -102,9 +102,9 @@ public class RealDraggable : Shaker, Triggerable {
 	}
 
 	protected void Start() {
-		ed = new List<Triggerable>(triggerOnDrag.Length);
+		dragTriggerables = new List<Triggerable>(triggerOnDrag.Length);
 		for (byte index = 0; index < triggerOnDrag.Length; index++) {
-			ed.Add(triggerOnDrag [index].GetComponent<Triggerable>());
+			dragTriggerables.Add(triggerOnDrag [index].GetComponent<Triggerable>());
 		}
 
 		colorChangers = GetComponentsInChildren<ColorChanger> (true);
@@ -138,7 +138,7 @@ public class RealDraggable : Shaker, Triggerable {
 				if (dragging) {
 					Ray ray = Camera.main.ScreenPointToRay (Util.GetMousePosition ());
 					float distance;
-					ee.Raycast (ray, out distance);
+					dragPlane.Raycast (ray, out distance);
 					clickPoint = ray.GetPoint (distance);
 
 					shouldRecalcNodes = true;
@@ -199,7 +199,7 @@ public class RealDraggable : Shaker, Triggerable {
 		DoUpdate (objectToMove, true);
 
 		// Keeps the drag plane passing through the platform's resting point as the object moves.
-		ee.SetNormalAndPosition (ee.normal, transform.position + myPos);
+		dragPlane.SetNormalAndPosition (dragPlane.normal, transform.position + myPos);
 	}
 
 	private void SetColorWithFade(RenderedObject ro, Color c, bool isFadeToGray = false) {
@@ -242,8 +242,8 @@ public class RealDraggable : Shaker, Triggerable {
 			GameController.SetInputDisabled(true);
 
 			AudioSource grabAudio = SoundManager.PlaySound (grabSound, -1, Random.Range (1 - pitchVariance, 1 + pitchVariance));
-			for (byte i = 0; i < ed.Count; i++) {
-				ed[i].Trigger (gameObject);
+			for (byte i = 0; i < dragTriggerables.Count; i++) {
+				dragTriggerables[i].Trigger (gameObject);
 			}
 
 			for (byte i = 0; i < colorChangers.Length; i++) {
@@ -300,8 +300,8 @@ public class RealDraggable : Shaker, Triggerable {
 
 			AudioSource releaseAudio = SoundManager.PlaySound (releaseClickSound);
 
-			for (byte i = 0; i < ed.Count; i++) {
-				ed[i].Untrigger (gameObject);
+			for (byte i = 0; i < dragTriggerables.Count; i++) {
+				dragTriggerables[i].Untrigger (gameObject);
 			}
 
 			for (byte i = 0; i < colorChangers.Length; i++) {
@@ -365,8 +365,8 @@ public class RealDraggable : Shaker, Triggerable {
 		}
 
 		// Mirrors the Trigger calls made in StartClick.
-		for (byte i = 0; i < ed.Count; i++) {
-			ed[i].Untrigger (gameObject);
+		for (byte i = 0; i < dragTriggerables.Count; i++) {
+			dragTriggerables[i].Untrigger (gameObject);
 		}
 
 		for (byte i = 0; i < colorChangers.Length; i++) {

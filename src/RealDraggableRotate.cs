@@ -72,7 +72,7 @@ public class RealDraggableRotate : RealDraggable {
         base.Awake();
         // Drag plane faces along the rotation axis and passes through the pivot, so mouse hits on
         // it stay in the plane of rotation.
-        ee = new Plane(GetRotationAngle(axis), transform.position + myPos);
+        dragPlane = new Plane(GetRotationAngle(axis), transform.position + myPos);
     }
 
     // Update is called once per frame
@@ -374,7 +374,7 @@ public class RealDraggableRotate : RealDraggable {
         float distance;
         // If the ray misses the plane, lastRotation and lastDistance keep their old values, and
         // the first frame's difference is measured from them.
-        if(ee.Raycast(ray, out distance)) {
+        if(dragPlane.Raycast(ray, out distance)) {
             Vector3 firstMousePoint = ray.GetPoint(distance);
             clickStartPos = firstMousePoint;
             switch (axis) {

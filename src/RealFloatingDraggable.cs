@@ -54,9 +54,9 @@ public class RealFloatingDraggable : RealDraggable {
         base.Awake();
         // The drag plane is perpendicular to X, or to Y when sliding along X, so the slide axis
         // always lies in the plane.
-        ee = new Plane(new Vector3(1, 0, 0), transform.position);
+        dragPlane = new Plane(new Vector3(1, 0, 0), transform.position);
         if(axis == AxisUtil.Axis.X) {
-            ee = new Plane(new Vector3(0, 1, 0), transform.position);
+            dragPlane = new Plane(new Vector3(0, 1, 0), transform.position);
         }
         minRelPos += AxisUtil.GetAxisValue(axis, myPos);
         maxRelPos += AxisUtil.GetAxisValue(axis, myPos);
@@ -344,7 +344,7 @@ public class RealFloatingDraggable : RealDraggable {
         base.StartDrag();
         Ray ray = Camera.main.ScreenPointToRay(Util.GetMousePosition());
         float distance;
-        if (ee.Raycast(ray, out distance)) {
+        if (dragPlane.Raycast(ray, out distance)) {
             movementBuffer = ray.GetPoint(distance) - transform.position - myPos;
         }
     }

@@ -39,8 +39,8 @@ public class RealNormalDraggable : RealDraggable, NodeOccupier {
 
     void Awake() {
         base.Awake();
-        // The drag plane is horizontal at the block's height; ee is used for every cursor raycast.
-        ee = new Plane(Vector3.up, transform.position + myPos);
+        // The drag plane is horizontal at the block's height and is used for every cursor raycast.
+        dragPlane = new Plane(Vector3.up, transform.position + myPos);
     }
 
     void Start() {
@@ -86,7 +86,7 @@ public class RealNormalDraggable : RealDraggable, NodeOccupier {
 
                     Ray ray = Camera.main.ScreenPointToRay(Util.GetMousePosition());
                     float dist;
-                    if (ee.Raycast(ray, out dist)) {
+                    if (dragPlane.Raycast(ray, out dist)) {
                         Vector3 targetPos = AttemptToMoveTo(ray.GetPoint(dist));
                         // Velocity comes from this frame's movement, so releasing keeps the drag's
                         // momentum for the slide.
@@ -429,7 +429,7 @@ public class RealNormalDraggable : RealDraggable, NodeOccupier {
 
         Ray ray = Camera.main.ScreenPointToRay(Util.GetMousePosition());
         float dist;
-        if (ee.Raycast(ray, out dist)) {
+        if (dragPlane.Raycast(ray, out dist)) {
             movementBuffer = ray.GetPoint(dist) - transform.position - myPos;
         }
 
