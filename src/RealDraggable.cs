@@ -241,7 +241,7 @@ public class RealDraggable : Shaker, Triggerable {
 			clickStartLocation = Util.GetMousePosition ();
 			GameController.SetInputDisabled(true);
 
-			AudioSource grabAudio = SoundManager.PlaySound (grabSound, -1, Random.Range (1 - pitchVariance, 1 + pitchVariance));
+			SoundManager.PlaySound (grabSound, -1, Random.Range (1 - pitchVariance, 1 + pitchVariance));
 			for (byte i = 0; i < dragTriggerables.Count; i++) {
 				dragTriggerables[i].Trigger (gameObject);
 			}
@@ -298,7 +298,7 @@ public class RealDraggable : Shaker, Triggerable {
 			colorChangeTimer = COLOR_CHANGE_TIME;
 			GameController.SetInputDisabled(false);
 
-			AudioSource releaseAudio = SoundManager.PlaySound (releaseClickSound);
+			SoundManager.PlaySound (releaseClickSound);
 
 			for (byte i = 0; i < dragTriggerables.Count; i++) {
 				dragTriggerables[i].Untrigger (gameObject);
@@ -320,7 +320,7 @@ public class RealDraggable : Shaker, Triggerable {
 		hasDragged = true;
 
 		if (!preventSounds) {
-			AudioSource start = SoundManager.PlaySound (startDragSound, -1, Random.Range (1 - pitchVariance, 1 + pitchVariance));
+			SoundManager.PlaySound (startDragSound, -1, Random.Range (1 - pitchVariance, 1 + pitchVariance));
 		}
 		// Nodes are disconnected while dragging so paths cannot run over the moving platform.
 		Node.DisconnectGroup(nodes);
@@ -351,13 +351,11 @@ public class RealDraggable : Shaker, Triggerable {
 		StartShake (shakeTimer, shakeRadius);
 		SetAmbientShake (0);
 
-		AudioSource rd;
-
 		if (!preventSounds) {
-			rd = SoundManager.PlaySound (releaseDragSound);
+			SoundManager.PlaySound (releaseDragSound);
 		}
 
-		AudioSource rc = SoundManager.PlaySound (releaseClickSound);
+		SoundManager.PlaySound (releaseClickSound);
 
 		if (duringSource) {
 			// Looping is turned off so the sound can finish while Update fades it out.
