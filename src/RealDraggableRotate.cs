@@ -176,10 +176,10 @@ public class RealDraggableRotate : RealDraggable {
                     // Volume goes from MIN_DURING_VOLUME up to full at 0.2 rad per frame. It moves
                     // toward that target by at most 2 per second so it never jumps.
                     float targetVolume = maxDuringVolume * (MIN_DURING_VOLUME + Mathf.Min(1, Mathf.Abs(angleDifference / SOUND_FULL_VOL_ROT_SPEED)) * (1f - MIN_DURING_VOLUME));
-                    if(Mathf.Abs(targetVolume - duringSource.volume) < 2f * Time.deltaTime) {
+                    if(Mathf.Abs(targetVolume - duringSource.volume) < MAX_VOL_CHANGE_PER_SEC * Time.deltaTime) {
                         duringSource.volume = targetVolume;
                     } else {
-                        duringSource.volume += 2f * Time.deltaTime * Mathf.Sign(targetVolume - duringSource.volume);
+                        duringSource.volume += MAX_VOL_CHANGE_PER_SEC * Time.deltaTime * Mathf.Sign(targetVolume - duringSource.volume);
                     }
                 }
                 // A direction is dropped entirely when it is disabled. A zero difference never

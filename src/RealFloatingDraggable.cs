@@ -139,10 +139,10 @@ public class RealFloatingDraggable : RealDraggable {
                         duringSource.volume = maxDuringVolume;
                     } else {
                         float targetVolume = maxDuringVolume * (MIN_DURING_VOLUME + Mathf.Min(1, Mathf.Abs(amount / SOUND_FULL_VOL_MOVE_AMOUNT)) * (1f - MIN_DURING_VOLUME));
-                        if(Mathf.Abs(targetVolume - duringSource.volume) < 2f * Time.deltaTime) {
+                        if(Mathf.Abs(targetVolume - duringSource.volume) < MAX_VOL_CHANGE_PER_SEC * Time.deltaTime) {
                             duringSource.volume = targetVolume;
                         } else {
-                            duringSource.volume += 2f * Time.deltaTime * Mathf.Sign(targetVolume - duringSource.volume);
+                            duringSource.volume += MAX_VOL_CHANGE_PER_SEC * Time.deltaTime * Mathf.Sign(targetVolume - duringSource.volume);
                         }
                     }
                     
@@ -227,11 +227,11 @@ public class RealFloatingDraggable : RealDraggable {
                     }
                     else {
                         float targetVolume = maxDuringVolume * (MIN_DURING_VOLUME + Mathf.Min(1, Mathf.Abs(amount / SOUND_FULL_VOL_MOVE_AMOUNT)) * (1f - MIN_DURING_VOLUME));
-                        if (!scaleVolumeWithDragSpeed || Mathf.Abs(targetVolume - duringSource.volume) < 2f * Time.deltaTime) {
+                        if (!scaleVolumeWithDragSpeed || Mathf.Abs(targetVolume - duringSource.volume) < MAX_VOL_CHANGE_PER_SEC * Time.deltaTime) {
                             duringSource.volume = targetVolume;
                         }
                         else {
-                            duringSource.volume += 2f * Time.deltaTime * Mathf.Sign(targetVolume - duringSource.volume);
+                            duringSource.volume += MAX_VOL_CHANGE_PER_SEC * Time.deltaTime * Mathf.Sign(targetVolume - duringSource.volume);
                         }
                     }
 

@@ -101,10 +101,10 @@ public class RealNormalDraggable : RealDraggable, NodeOccupier {
                             float wantedVol = maxDuringVolume * (SOUND_FULL_VOL_MOVE_AMOUNT + (Mathf.Min(1, Mathf.Abs(Vector3.Magnitude(velocity) / SOUND_FULL_VOL_MOVE_AMOUNT)) * (1 - SOUND_FULL_VOL_MOVE_AMOUNT)));
                             // Volume changes by at most 2 per second, so it ramps rather than
                             // jumps.
-                            if (Mathf.Abs(wantedVol - duringSource.volume) < 2 * Time.deltaTime) {
+                            if (Mathf.Abs(wantedVol - duringSource.volume) < MAX_VOL_CHANGE_PER_SEC * Time.deltaTime) {
                                 duringSource.volume = wantedVol;
                             } else {
-                                duringSource.volume += 2 * Time.deltaTime * Mathf.Sign(wantedVol - duringSource.volume);
+                                duringSource.volume += MAX_VOL_CHANGE_PER_SEC * Time.deltaTime * Mathf.Sign(wantedVol - duringSource.volume);
                             }
                         }
                     }
@@ -148,10 +148,10 @@ public class RealNormalDraggable : RealDraggable, NodeOccupier {
                 // Work out if block is "riding" on its duringSource based on velocity
                 if (duringSource) {
                     float wantedVol = maxDuringVolume * (SOUND_FULL_VOL_MOVE_AMOUNT + (Mathf.Min(1, Mathf.Abs(Vector3.Magnitude(velocity) / SOUND_FULL_VOL_MOVE_AMOUNT)) * (1 - SOUND_FULL_VOL_MOVE_AMOUNT)));
-                    if (Mathf.Abs(wantedVol - duringSource.volume) < 2 * Time.deltaTime) {
+                    if (Mathf.Abs(wantedVol - duringSource.volume) < MAX_VOL_CHANGE_PER_SEC * Time.deltaTime) {
                         duringSource.volume = wantedVol;
                     } else {
-                        duringSource.volume += 2 * Time.deltaTime * Mathf.Sign(wantedVol - duringSource.volume);
+                        duringSource.volume += MAX_VOL_CHANGE_PER_SEC * Time.deltaTime * Mathf.Sign(wantedVol - duringSource.volume);
                     }
                 }
             } else if (duringSource) {
