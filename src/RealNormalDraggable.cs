@@ -98,7 +98,7 @@ public class RealNormalDraggable : RealDraggable, NodeOccupier {
                             // Volume runs from 20% of the maximum when still up to full at a speed
                             // of 0.2 or more. Example: speed 0.1 gives max*(0.2 + 0.5*0.8) =
                             // 0.6*max.
-                            float wantedVol = maxDuringVolume * (SOUND_FULL_VOL_MOVE_AMOUNT + (Mathf.Min(1, Mathf.Abs(Vector3.Magnitude(velocity) / SOUND_FULL_VOL_MOVE_AMOUNT)) * (1 - SOUND_FULL_VOL_MOVE_AMOUNT)));
+                            float wantedVol = maxDuringVolume * (MIN_DURING_VOLUME + (Mathf.Min(1, Mathf.Abs(Vector3.Magnitude(velocity) / SOUND_FULL_VOL_MOVE_AMOUNT)) * (1 - MIN_DURING_VOLUME)));
                             // Volume changes by at most 2 per second, so it ramps rather than
                             // jumps.
                             if (Mathf.Abs(wantedVol - duringSource.volume) < MAX_VOL_CHANGE_PER_SEC * Time.deltaTime) {
@@ -147,7 +147,7 @@ public class RealNormalDraggable : RealDraggable, NodeOccupier {
 
                 // Work out if block is "riding" on its duringSource based on velocity
                 if (duringSource) {
-                    float wantedVol = maxDuringVolume * (SOUND_FULL_VOL_MOVE_AMOUNT + (Mathf.Min(1, Mathf.Abs(Vector3.Magnitude(velocity) / SOUND_FULL_VOL_MOVE_AMOUNT)) * (1 - SOUND_FULL_VOL_MOVE_AMOUNT)));
+                    float wantedVol = maxDuringVolume * (MIN_DURING_VOLUME + (Mathf.Min(1, Mathf.Abs(Vector3.Magnitude(velocity) / SOUND_FULL_VOL_MOVE_AMOUNT)) * (1 - MIN_DURING_VOLUME)));
                     if (Mathf.Abs(wantedVol - duringSource.volume) < MAX_VOL_CHANGE_PER_SEC * Time.deltaTime) {
                         duringSource.volume = wantedVol;
                     } else {
