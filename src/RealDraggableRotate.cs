@@ -82,24 +82,24 @@ public class RealDraggableRotate : RealDraggable {
 
             if (dragging) {
 
-                float initialRotation = 0;
+                float cursorAngle = 0;
                 switch (axis) {
                     case AxisUtil.Axis.X:
                         // Angle in radians of the pivot-minus-cursor vector inside the rotation
                         // plane. Each axis uses the two coordinates perpendicular to it.
-                        initialRotation = Mathf.Atan2(myPos.y + transform.position.y - clickPoint.y, myPos.z + transform.position.z - clickPoint.z);
+                        cursorAngle = Mathf.Atan2(myPos.y + transform.position.y - clickPoint.y, myPos.z + transform.position.z - clickPoint.z);
                         break;
                     case AxisUtil.Axis.Y:
-                        initialRotation = Mathf.Atan2(myPos.z + transform.position.z - clickPoint.z, myPos.x + transform.position.x - clickPoint.x);
+                        cursorAngle = Mathf.Atan2(myPos.z + transform.position.z - clickPoint.z, myPos.x + transform.position.x - clickPoint.x);
                         break;
                     case AxisUtil.Axis.Z:
-                        initialRotation = Mathf.Atan2(myPos.y + transform.position.y - clickPoint.y, myPos.x + transform.position.x - clickPoint.x);
+                        cursorAngle = Mathf.Atan2(myPos.y + transform.position.y - clickPoint.y, myPos.x + transform.position.x - clickPoint.x);
                         break;
                 }
 
                 // Positive when the cursor angle went down since last frame. Below, this sign is
                 // what decides the turn direction.
-                float angleDifference = lastRotation - initialRotation;
+                float angleDifference = lastRotation - cursorAngle;
                 float distanceDifference = 0;
                 float distance = lastDistance;
                 switch (axis) {
@@ -190,13 +190,13 @@ public class RealDraggableRotate : RealDraggable {
                 // Unlike angleDifference, this is the raw cursor angle change in radians per
                 // second, without the straight-drag mode or its sign. The change is wrapped across
                 // the ±π seam before it is divided by the frame time.
-                velocity = initialRotation - lastRotation;
+                velocity = cursorAngle - lastRotation;
                 if (Mathf.Abs(velocity) > Mathf.PI) {
                     velocity -= 2 * Mathf.PI * Mathf.Sign(velocity);
                 }
                 velocity /= Time.deltaTime;
                 sliding = true;
-                lastRotation = initialRotation;
+                lastRotation = cursorAngle;
             }
             else if(Vector3.SqrMagnitude(Util.GetMousePosition() - clickStartLocation) > SQR_CLICK_DISTANCE) {
                 StartDrag();
