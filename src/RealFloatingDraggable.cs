@@ -156,19 +156,19 @@ public class RealFloatingDraggable : RealDraggable {
 
         }
         else if (wobble && !hasDragged && Time.timeSinceLevelLoad > timeBeforeWobble) {
-            float rot = 0;
+            float pos = 0;
             switch (axis) {
                 case AxisUtil.Axis.X:
-                    rot = myPos.x;
+                    pos = myPos.x;
                     break;
                 case AxisUtil.Axis.Y:
-                    rot = myPos.y;
+                    pos = myPos.y;
                     break;
                 case AxisUtil.Axis.Z:
-                    rot = myPos.z;
+                    pos = myPos.z;
                     break;
             }
-            if (rot > 0) {
+            if (pos > 0) {
                 wobbleSpeed -= 0.00025f;
             }
             else {
@@ -312,22 +312,22 @@ public class RealFloatingDraggable : RealDraggable {
     }
 
     private void EndClick() {
-        bool dragged = base.EndClick();
-        float val = GetRoundedVal();
+        bool nodeClicked = base.EndClick();
+        float roundedPos = GetRoundedVal();
         // Exact float equality after subtracting wobbleDiff. Only a position already on the grid,
         // and on the snap-back target when that is enabled, counts as at rest.
-        if (AxisUtil.GetAxisValue(axis, myPos) - wobbleDiff == val && 
+        if (AxisUtil.GetAxisValue(axis, myPos) - wobbleDiff == roundedPos && 
             (!snapBackOnRelease || 
             AxisUtil.GetAxisValue(axis, myPos) - wobbleDiff == snapBackTargetPosition)) {
-            if (!dragged && scaleOnClick) {
+            if (!nodeClicked && scaleOnClick) {
                 hasDragged = true;
                 wobbleDiff = 0;
                 // A plain click at either end kicks the object toward the other end with one unit
                 // of momentum.
-                if(val == minRelPos) {
+                if(roundedPos == minRelPos) {
                     amount = 1;
                     sliding = allowMomentum;
-                } else if (val == maxRelPos) {
+                } else if (roundedPos == maxRelPos) {
                     amount = -1;
                     sliding = allowMomentum;
                 } else {
