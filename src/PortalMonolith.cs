@@ -61,17 +61,17 @@ public class PortalMonolith : MonoBehaviour {
 		float distObject = Vector2.Distance (new Vector2 (playerPos.x, playerPos.z), new Vector2 (transform.position.x, transform.position.z));
 
 		float distBlocker;
-		float prevAngleToObject = angleToObject;
-		float prevAngleToObject2 = previousAngleToObject;
+		float curAngleToObject = angleToObject;
+		float lastAngleToObject = previousAngleToObject;
 		// Atan2 returns values in (-PI, PI], so a jump of more than PI between frames means the
 		// player wrapped across the -X axis. Adding 2*PI to the smaller of the pair keeps this
 		// frame's and last frame's angles on one continuous number line, so the sign test in
 		// DidWeCross is not fooled by the wrap.
 		if (Mathf.Abs (angleToObject - previousAngleToObject) > Mathf.PI) {
 			if (angleToObject < previousAngleToObject) {
-				prevAngleToObject += 2 * Mathf.PI;
+				curAngleToObject += 2 * Mathf.PI;
 			} else {
-				prevAngleToObject2 += 2 * Mathf.PI;
+				lastAngleToObject += 2 * Mathf.PI;
 			}
 		}
 		previousAngleToObject = angleToObject;
@@ -101,8 +101,8 @@ public class PortalMonolith : MonoBehaviour {
 			}
 
 			//Keeps both the angle to blocker and previous angle to blocker in the same half of the number space as the angle to object
-			if (Mathf.Abs (prevAngleToObject - tempAnglesToBlockers [index]) > Mathf.PI) {
-				if (tempAnglesToBlockers [index] < prevAngleToObject) {
+			if (Mathf.Abs (curAngleToObject - tempAnglesToBlockers [index]) > Mathf.PI) {
+				if (tempAnglesToBlockers [index] < curAngleToObject) {
 					tempAnglesToBlockers [index] += 2 * Mathf.PI;
 					tempPrevAnglesToBlockers [index] += 2 * Mathf.PI;
 				} else {
@@ -113,7 +113,7 @@ public class PortalMonolith : MonoBehaviour {
 
 			//Ensures that the angle between the cursor and the wss is never the same as the angle between the cursor and the wall.
 			// Needed for super close distances in boomerang portals since the wall angle gets large a small change in the wss angle
-			if (prevAngleToObject == tempAnglesToBlockers [index]) {
+			if (curAngleToObject == tempAnglesToBlockers [index]) {
 				tempAnglesToBlockers [index] += ANGLE_NUDGE;
 				previousAnglesToBlockers[index] += ANGLE_NUDGE;
 			}
@@ -135,7 +135,7 @@ public class PortalMonolith : MonoBehaviour {
 					new Vector2 (transform.position.x, transform.position.z));
 			} else {
 				//Law of Sines Triangle space!
-				float middleAngle = Mathf.Abs (tempAnglesToBlockers [index] - prevAngleToObject) * 180 / Mathf.PI;
+				float middleAngle = Mathf.Abs (tempAnglesToBlockers [index] - curAngleToObject) * 180 / Mathf.PI;
 				float rightAngle = Vector2.Angle (new Vector2 (transform.position.x, transform.position.z) - new Vector2 (blockingRends [index].transform.position.x, blockingRends [index].transform.position.z),
 					                  new Vector2 (previousBlockerPositions [index].x, previousBlockerPositions [index].z) - new Vector2 (blockingRends [index].transform.position.x, blockingRends [index].transform.position.z));
 				float leftAngle = 180 - rightAngle - middleAngle;
@@ -146,13 +146,12 @@ public class PortalMonolith : MonoBehaviour {
 					/ Mathf.Sin (leftAngle * Mathf.PI / 180));
 			}
 
-			// prevAngleToObject2 is last frame's player angle and prevAngleToObject is this
-			// frame's, both after unwrapping; the name order is reversed relative to the
-			// parameters they fill.
-			int val = DidWeCross (prevAngleToObject2, prevAngleToObject, tempPrevAnglesToBlockers [index], tempAnglesToBlockers [index], distObject, distBlocker);
+			// lastAngleToObject is last frame's player angle and curAngleToObject is this
+			// frame's, both after unwrapping.
+			int crossing = DidWeCross (lastAngleToObject, curAngleToObject, tempPrevAnglesToBlockers [index], tempAnglesToBlockers [index], distObject, distBlocker);
 			if (verbose)
-				Debug.Log ("Did cross? "+val+", "+ distObject +", "+ distBlocker+", "+ignoreDistance);
-			changeDirection += val;
+				Debug.Log ("Did cross? "+crossing+", "+ distObject +", "+ distBlocker+", "+ignoreDistance);
+			changeDirection += crossing;
 
 			previousBlockerPositions [index] = blockingRends [index].transform.position;
 		}
@@ -417,7 +416,7 @@ public class PortalMonolith : MonoBehaviour {
 				objRange [1] -= 360;
 			}
 
-			bool errored = false;
+			bool lightBlocked = false;
 			for (byte blockerIndex = 0; blockerIndex < blockingRends.Length; blockerIndex++) {
 				float blockerDistance = Vector3.Distance(lights[lightIndex].transform.position, blockingRends[blockerIndex].transform.position);
 				// Blockers farther from the light than the object cannot shade it.
@@ -444,23 +443,23 @@ public class PortalMonolith : MonoBehaviour {
 				// One blocker covering the whole range is enough; otherwise overlapping blockers
 				// are merged and tested together below.
 				if (RangeCovers (blockerAngles [blockerIndex], objRange) && blockerBlocks [blockerIndex]) {
-					errored = true;
+					lightBlocked = true;
 					break;
 				}
 			}
 
-			if (!errored) {
+			if (!lightBlocked) {
 				CombineRanges (blockerAngles, combinedRanges, blockerBlocks);
 				for (byte rangeIndex = 0; rangeIndex < combinedRanges.Count; rangeIndex++) {
 					if (RangeCovers (combinedRanges [rangeIndex], objRange)) {
-						errored = true;
+						lightBlocked = true;
 						break;
 					}
 				}
 			}
 
 			//We've got a working light!
-			if (!errored) {
+			if (!lightBlocked) {
 				return false;
 			}
 		}
