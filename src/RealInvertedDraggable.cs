@@ -106,8 +106,7 @@ public class RealInvertedDraggable : RealDraggable {
                 Ray ray = Camera.main.ScreenPointToRay(Util.GetMousePosition());
                 float dist;
                 if (floorPlane.Raycast(ray, out dist)) {
-                    float clickY = GetDraggableAxisVal(ray.GetPoint(dist));
-                    pos = AxisUtil.SetAxisValue(axis, pos, clickY);
+                    pos = AxisUtil.SetAxisValue(axis, pos, GetDraggableAxisVal(ray.GetPoint(dist)));
                     SetDraggablePosition(pos, draggingIdx);
                 }
             } else if ((Util.GetMousePosition() - clickStartLocation).sqrMagnitude > SQR_CLICK_DISTANCE) {
@@ -136,10 +135,10 @@ public class RealInvertedDraggable : RealDraggable {
             }
 
             // Restict rel pos to relative position limits of prime draggable
-            float rel2 = Mathf.Min(relations[0].maxRelPos, Mathf.Max(relations[0].minRelPos, rel + AxisUtil.GetAxisValue(axis, allPositions[0])));
+            float primePos = Mathf.Min(relations[0].maxRelPos, Mathf.Max(relations[0].minRelPos, rel + AxisUtil.GetAxisValue(axis, allPositions[0])));
 
             // Calculate new rel
-            rel = rel2 - AxisUtil.GetAxisValue(axis, allPositions[0]);
+            rel = primePos - AxisUtil.GetAxisValue(axis, allPositions[0]);
 
             // Calculate new desired position and restrict again by relative limits of dragging draggable
             return Mathf.Min(relations[draggingIdx].maxRelPos, Mathf.Max(relations[draggingIdx].minRelPos, rel * relations[draggingIdx].scale + AxisUtil.GetAxisValue(axis, allPositions[draggingIdx])));
