@@ -36,7 +36,7 @@ public class Player : MonoBehaviour, NodeOccupier
     private bool previousWasConnectedToCurrent;
     private float targetRotation = -1;
     private bool stumbling;
-    private float counter;
+    private float stopDelayCounter;
 
     void Awake()
     {
@@ -95,13 +95,13 @@ public class Player : MonoBehaviour, NodeOccupier
         {
             // Stopping is held off for a few frames so a short block does not flicker the walk
             // animation.
-            if(counter < 5)
+            if(stopDelayCounter < 5)
             {
-                counter++;
+                stopDelayCounter++;
             }
             else
             {
-                counter = 0;
+                stopDelayCounter = 0;
                 animationController.SetFloat(ANIMATION_SPEED_PARAM, 0f);
                 speed = DEFAULT_SPEED;
             }
@@ -258,8 +258,8 @@ public class Player : MonoBehaviour, NodeOccupier
                 // Quarter of the squared distance, i.e. half the gap: past the midpoint, occupancy
                 // and current node pass to the target, and the offset is rebased to measure from
                 // it.
-                float sqrMagnitude = Vector3.SqrMagnitude(targetNode.GetPosition() - currentNode.GetPosition())/4.0f;
-                if(Vector3.SqrMagnitude(relativePositionFromCurrentNode) > sqrMagnitude)
+                float sqrHalfDistance = Vector3.SqrMagnitude(targetNode.GetPosition() - currentNode.GetPosition())/4.0f;
+                if(Vector3.SqrMagnitude(relativePositionFromCurrentNode) > sqrHalfDistance)
                 {
                     previousNode = currentNode;
                     currentNode.SetOccupiedBy(null);
