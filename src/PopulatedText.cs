@@ -9,8 +9,7 @@ public class PopulatedText : MonoBehaviour {
     public string textKey;
     
     void Start() {
-        Text txt = GetComponent<Text>();
-        txt.text = GlobalController.GetAdditionalText(textKey);
+        GetComponent<Text>().text = GlobalController.GetAdditionalText(textKey);
     }
 
 }
