@@ -22,8 +22,8 @@ public class ScaleToTarget : MonoBehaviour, Triggerable
 			scaleTimer -= Time.deltaTime;
 
 			if (scaleTimer > 0) {
-				float closestPoint = AxisUtil.GetAxisValue(axis, this.transform.localScale) - (previousValue - targetValue) * Time.deltaTime / scaleTime;
-				this.transform.localScale = AxisUtil.SetAxisValue(axis, this.transform.localScale, closestPoint);
+				float nextValue = AxisUtil.GetAxisValue(axis, this.transform.localScale) - (previousValue - targetValue) * Time.deltaTime / scaleTime;
+				this.transform.localScale = AxisUtil.SetAxisValue(axis, this.transform.localScale, nextValue);
 			} else {
 				this.transform.localScale = AxisUtil.SetAxisValue(axis, this.transform.localScale, targetValue);
 			}
