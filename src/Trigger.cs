@@ -11,7 +11,7 @@ public class Trigger : MonoBehaviour, Triggerable {
 	public float playerPauseTime;
 	public string buttonPressSound = BUTTON_PRESS_SOUND;
 	public string buttonReleaseSound = BUTTON_RELEASE_SOUND;
-	public AudioUtil.SpatialProfile spatialProfile = new AudioUtil.SpatialProfile(0.5f, 1, 500, AudioRolloffMode.Logarithmic);
+	public AudioUtil.SpatialProfile spatialProfile = new AudioUtil.SpatialProfile(0.5f, AudioUtil.DEFAULT_MIN_DISTANCE, AudioUtil.DEFAULT_MAX_DISTANCE, AudioRolloffMode.Logarithmic);
 	
 	public List<GameObject> triggeredObjects;
 	public GameObject buttonAnimation;
