@@ -127,7 +127,7 @@ public class Trigger : MonoBehaviour, Triggerable {
 				buttonAnimationTrigger.Trigger(triggeredBy);
 				
 				//Set button color to grayscale, to remove color so players know it's been triggered
-				if(!triggersMultiple && (bool)buttonRenderedObject) {
+				if(!triggersMultiple && buttonRenderedObject) {
 					// Halving the grayscale value dims the button as well as removing its color.
 					float grayColor = buttonRenderedObject.GetColor().grayscale/2;
 					buttonRenderedObject.SetColor(new Color(grayColor, grayColor, grayColor));
