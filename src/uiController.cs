@@ -229,10 +229,10 @@ public class uiController : MonoBehaviour
         // Screens taller than 2.1666667:1 get equal top and bottom margins so the content keeps
         // that ratio. For example, at a ratio of 2.5 the content keeps 2.1666667/2.5 = 0.8667 of
         // the height, which leaves a margin of 0.0667 at each end.
-        if (aspectRatio > 2.1666667f)
+        if (aspectRatio > CamResize.MAX_ASPECT_RATIO)
         {
             // this is a weird device
-            float howMuchToReduce = (2.1666667f / aspectRatio);
+            float howMuchToReduce = (CamResize.MAX_ASPECT_RATIO / aspectRatio);
             float remainder = 1 - howMuchToReduce;
             float newMargin = remainder / 2;
             for (byte i = 0; i < canvasElements.Length; i++)
@@ -240,10 +240,10 @@ public class uiController : MonoBehaviour
                 canvasElements[i].anchorMin = new Vector2(canvasElements[i].anchorMin.x, newMargin);
                 canvasElements[i].anchorMax = new Vector2(canvasElements[i].anchorMax.x, 1f - newMargin);
             }
-        } else if (aspectRatio < (4f / 3f)) {
+        } else if (aspectRatio < CamResize.MIN_ASPECT_RATIO) {
             // this is a tablet
             // shrink everything horizontally so it fits
-            float horizontalAdjustment = 1 - (aspectRatio / (4f / 3f));
+            float horizontalAdjustment = 1 - (aspectRatio / CamResize.MIN_ASPECT_RATIO);
             float newMargin = horizontalAdjustment / 2;
             float newScale = 1 - newMargin * 2;
             for (byte i = 0; i < canvasElements.Length; i++)
