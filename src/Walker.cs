@@ -180,7 +180,7 @@ public class Walker : MonoBehaviour, NodeOccupier {
 
                 // Read before the walker enters the node, so a button that can trigger now makes
                 // it pause after arriving.
-                bool buttonRight = (targetNode.trigger && targetNode.trigger.CanTrigger());
+                bool buttonAhead = (targetNode.trigger && targetNode.trigger.CanTrigger());
                 if (currentNode != targetNode) {
                     currentNode.SetOccupiedBy(null);
                     targetNode.SetOccupiedBy(gameObject);
@@ -212,7 +212,7 @@ public class Walker : MonoBehaviour, NodeOccupier {
                 targetNode = GetNextNode(currentNode);
                 // Landing on a triggerable button drops the next target and starts the pause
                 // timer, so the route is chosen again only after the wait.
-                if (buttonRight) {
+                if (buttonAhead) {
                     buttonPauseTimer = buttonPauseTime;
                     animationController.SetFloat(ANIMATION_SPEED_PARAM, 0f);
                     targetNode = null;
