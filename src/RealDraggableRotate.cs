@@ -72,7 +72,7 @@ public class RealDraggableRotate : RealDraggable {
         base.Awake();
         // Drag plane faces along the rotation axis and passes through the pivot, so mouse hits on
         // it stay in the plane of rotation.
-        dragPlane = new Plane(GetRotationAngle(axis), transform.position + myPos);
+        dragPlane = new Plane(GetRotationAxis(axis), transform.position + myPos);
     }
 
     // Update is called once per frame
@@ -295,13 +295,13 @@ public class RealDraggableRotate : RealDraggable {
         
         // Children and the opposite-turning objects use the same degree amount. The opposite ones
         // get the negative of it.
-        objectToMove.transform.Rotate(GetRotationAngle(axis), amount);
+        objectToMove.transform.Rotate(GetRotationAxis(axis), amount);
 
         for (byte i = 0; i < scalables.Length; i++) {
             scalables[i].Scale(amount, gameObject);
         }
         for (byte i = 0; i < objectsToRotateOpposite.Length; i++) {
-            objectsToRotateOpposite[i].transform.Rotate(GetRotationAngle(axis), -amount);
+            objectsToRotateOpposite[i].transform.Rotate(GetRotationAxis(axis), -amount);
         }
     }
 
@@ -394,7 +394,7 @@ public class RealDraggableRotate : RealDraggable {
         }
     }
 
-    public static Vector3 GetRotationAngle(AxisUtil.Axis a) {
+    public static Vector3 GetRotationAxis(AxisUtil.Axis a) {
         switch (a) {
             case AxisUtil.Axis.X:
                 return Vector3.right;

@@ -38,7 +38,7 @@ public class RotatingObject : MonoBehaviour, Triggerable {
                 amountToMove = amountLeft;
             }
 
-            objectToMove.transform.Rotate(RealDraggableRotate.GetRotationAngle(axis), (clockwise ? -1 : 1) * amountToMove);
+            objectToMove.transform.Rotate(RealDraggableRotate.GetRotationAxis(axis), (clockwise ? -1 : 1) * amountToMove);
             amountRotated += amountToMove;
 
             // Finished
