@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-// Jobs A1 to A4: boot and title, level and text lookups, the title card and level start, the level end.
+// Boot and title, level and text lookups, the title card and level start, the level end.
 public class BootTests : GameTest
 {
     readonly List<int> loaded = new List<int>();

@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// E: light and shadow. A lamp at the origin, blockers (renderer bounds = transform) between it and
+// Light and shadow. A lamp at the origin, blockers (renderer bounds = transform) between it and
 // the points tested.
 [Collection("Game")]
 public class LightTests : GameTest

@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Jobs D1 and D2: triggers and the objects they move.
+// Triggers and the objects they move.
 [Collection("Game")]
 public class TriggerTests : GameTest
 {
