@@ -107,8 +107,7 @@ public static class Scenes
         ui.requestReview = Group("RequestReview", t);
         ui.blackground = Group("Blackground", t);
         ui.requestReview.alpha = 0;
-        CanvasGroup logo = Group("Logo", t);
-        ui.logo = Reveal(logo);
+        ui.logo = Reveal(Group("Logo", t));
         ui.screenCover = Reveal(Group("ScreenCover", t));
         ui.screenCover.appearingCanvasGroup.alpha = 0;
         Reveal(ui.levelTitleCard);
