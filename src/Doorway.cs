@@ -94,7 +94,7 @@ public class Doorway : MonoBehaviour {
 
                 // Fade out over half the delay. Enter triggers fire when a third of that time
                 // remains, at delay/6.
-                transitionTimer = (float)(delay / 2f);
+                transitionTimer = delay / 2f;
 
                 GameController.SetPlayerDisabled(true);
 
@@ -107,7 +107,7 @@ public class Doorway : MonoBehaviour {
             }
         } else {
             if (transitionTimer > 0) {
-                if (!triggeredEnters && transitionTimer <= (float)delay / 6f) {
+                if (!triggeredEnters && transitionTimer <= delay / 6f) {
                     triggeredEnters = true;
                     for (byte i = 0; i < onEnterTriggerables.Length; i++) {
                         onEnterTriggerables[i].Trigger(gameObject);
@@ -120,7 +120,7 @@ public class Doorway : MonoBehaviour {
                 justTransitioned = true;
                 // The timer is reused for the second half, during which input stays disabled and
                 // the player is pinned.
-                transitionTimer = (float)(delay / 2f);
+                transitionTimer = delay / 2f;
 
                 Player.ForceCurrentNode(connectedDoorways[transitionConnectedIdx].node, connectedDoorways[transitionConnectedIdx].node.GetNeighbors()[0]);
                 // Two frames, presumably so the arrival doesn't immediately set off whatever the
