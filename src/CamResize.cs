@@ -29,9 +29,9 @@ public class CamResize : MonoBehaviour {
             float screenFraction = MAX_ASPECT_RATIO / screenAspect;
             return new int[] { cam.pixelWidth, (int)(screenFraction * cam.pixelHeight) };
         } else if (screenAspect < MIN_ASPECT_RATIO) {
-            float f = (1f - screenAspect / MIN_ASPECT_RATIO) / 2f;
-            float g = 1f - 2f * f;
-            return new int[] { (int)(g * cam.pixelWidth), cam.pixelHeight };
+            float distanceToEdge = (1f - screenAspect / MIN_ASPECT_RATIO) / 2f;
+            float screenFraction = 1f - 2f * distanceToEdge;
+            return new int[] { (int)(screenFraction * cam.pixelWidth), cam.pixelHeight };
         }
         return new int[] { cam.pixelWidth, cam.pixelHeight };
     }
@@ -48,11 +48,11 @@ public class CamResize : MonoBehaviour {
                 cam.rect = new Rect(cam.rect.x, distanceToEdge, cam.rect.width, screenFraction);
                 screenAspect = MAX_ASPECT_RATIO;
             } else if (screenAspect < MIN_ASPECT_RATIO) {
-                // At a ratio of 1, f is 0.125 and g is 0.75, giving a centred strip three quarters
-                // of the width.
-                float f = (1f - screenAspect / MIN_ASPECT_RATIO) / 2f;
-                float g = 1f - 2f * f;
-                cam.rect = new Rect(f, cam.rect.y, g, cam.rect.height);
+                // At a ratio of 1, distanceToEdge is 0.125 and screenFraction is 0.75, giving a
+                // centred strip three quarters of the width.
+                float distanceToEdge = (1f - screenAspect / MIN_ASPECT_RATIO) / 2f;
+                float screenFraction = 1f - 2f * distanceToEdge;
+                cam.rect = new Rect(distanceToEdge, cam.rect.y, screenFraction, cam.rect.height);
                 screenAspect = MIN_ASPECT_RATIO;
             }
         }
